@@ -6,21 +6,15 @@ using DevExpress.Persistent.BaseImpl;
 using DevExpress.ExpressApp.Win;
 using DevExpress.ExpressApp.Security;
 using System.Diagnostics;
-using DevExpress.ExpressApp.Utils;
 using QuabeRa.Builder.Core.Builder;
 using System.IO;
 using QuabeRa.Builder.Core.Forms;
-using QuabeRa.Builder.Client.UI.Reports;
 using QuabeRa.Builder.Core.Templates;
 using QuabeRa.Builder.Core.Factory;
 using DevExpress.ExpressApp.Xpo;
 using QuabeRa.Builder.Core.BusinessObjects;
 using QuabeRa.Builder.Core.Model;
 using DevExpress.ExpressApp.Model;
-using DevExpress.ExpressApp.Model.Core;
-using DevExpress.ExpressApp.Win.Utils;
-using DevExpress.XtraGrid;
-using DevExpress.XtraGrid.Columns;
 using DevExpress.XtraEditors;
 using System.Data;
 using DevExpress.Xpo;
@@ -28,13 +22,9 @@ using DevExpress.Xpo.Metadata;
 using QuabeRa.Builder.Core.Security;
 using System.Reflection;
 using DevExpress.Persistent.AuditTrail;
-using DevExpress.Xpo.Helpers;
 using QuabeRa.Builder.Client.UI.Forms;
 using QuabeRa.Providers;
 using DevExpress.Skins;
-using DevExpress.XtraEditors.Controls;
-using DevExpress.LookAndFeel;
-using DevExpress.XtraSplashScreen;
 using System.Resources;
 using System.Xml.Serialization;
 
@@ -230,7 +220,7 @@ namespace QuabeRa.Builder.Client
                     Directory.CreateDirectory(fi.DirectoryName);
 
                 if (File.Exists(string.Format("{0}\\Client.TSB", Application.StartupPath)))
-                    File.Move(string.Format("{0}\\Client.TSB", Application.StartupPath), string.Format("{0}\\ZenbeVo.TSB", TSBSingleton.Database));
+                    File.Move(string.Format("{0}\\Client.TSB", Application.StartupPath), string.Format("{0}\\ZenbeVo.TSB", Application.StartupPath));
                 
                 // Move new TSB to remote location
                 if (File.Exists(string.Format("{0}\\ZenbeVo.TSB", Application.StartupPath)) && (!File.Exists(TSBSingleton.Database)))
@@ -276,7 +266,7 @@ namespace QuabeRa.Builder.Client
 
         static void CloneUpdates(string newDataPath, string oldDataPath)
         {
-            IDbConnection conn = VistaConnection.GetVistaDBConnection(newDataPath);
+            IDbConnection conn = QuabeRa.Builder.Core.Factory.Connection.GetVistaDBConnection(newDataPath);
             // SchemaOnly adds missing tables and columns but never creates the database file. The
             // caller checks that both files exist first.
             IDataLayer dal = XpoDefault.GetDataLayer(conn, XafTypesInfo.XpoTypeInfoSource.XPDictionary, DevExpress.Xpo.DB.AutoCreateOption.SchemaOnly);
@@ -284,7 +274,7 @@ namespace QuabeRa.Builder.Client
             ObjectSpace os = new ObjectSpace(new UnitOfWork(dal), XafTypesInfo.Instance);
             Software sw = os.Session.FindObject<Software>(null);
 
-            IDbConnection oldConn = VistaConnection.GetVistaDBConnection(oldDataPath);
+            IDbConnection oldConn = QuabeRa.Builder.Core.Factory.Connection.GetVistaDBConnection(oldDataPath);
 
             IDataLayer oldDal = XpoDefault.GetDataLayer(oldConn, XafTypesInfo.XpoTypeInfoSource.XPDictionary, DevExpress.Xpo.DB.AutoCreateOption.SchemaOnly);
             using (UnitOfWork oldUnitOfWork = new UnitOfWork(oldDal))

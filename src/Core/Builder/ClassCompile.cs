@@ -1,0 +1,33 @@
+using System;
+using System.CodeDom.Compiler;
+using System.Reflection;
+using System.Text;
+using DevExpress.ExpressApp;
+using Microsoft.CSharp;
+using QuabeRa.Builder.Core.BusinessObjects;
+
+namespace QuabeRa.Builder.Core.Builder
+{
+    public static class ClassCompile
+    {
+        public static Assembly ClassBuilder()
+        {
+            StringBuilder code = new StringBuilder("using System;\n");
+            foreach (BO bo in SoftwareSingleton.Software.CustomObjects)
+            {
+                code.AppendFormat("public class {0} : DevExpress.Persistent.BaseImpl.BaseObject\n{{\n", bo.BOName.Replace(" ", ""));
+                foreach (BOProperty property in bo.Properties)
+                    code.AppendFormat("    public {0} {1} {{ get; set; }}\n", property.PropertyType, property.PropertyName.Replace(" ", ""));
+                code.Append("}\n");
+            }
+            CompilerParameters parameters = new CompilerParameters(new string[] { "System.dll", typeof(XafTypesInfo).Assembly.Location, typeof(ClassCompile).Assembly.Location });
+            parameters.GenerateInMemory = true;
+            CompilerResults results = new CSharpCodeProvider().CompileAssemblyFromSource(parameters, code.ToString());
+            if (results.Errors.HasErrors)
+                throw new InvalidOperationException(results.Errors[0].ErrorText);
+            foreach (Type type in results.CompiledAssembly.GetTypes())
+                XafTypesInfo.Instance.RegisterEntity(type);
+            return results.CompiledAssembly;
+        }
+    }
+}

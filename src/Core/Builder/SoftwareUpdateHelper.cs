@@ -1,0 +1,47 @@
+using System;
+using System.Reflection;
+using DevExpress.Persistent.BaseImpl;
+using DevExpress.Xpo;
+using QuabeRa.Builder.Core.BusinessObjects;
+
+namespace QuabeRa.Builder.Core.Builder
+{
+    public static class SoftwareUpdateHelper
+    {
+        public static void SyncDeletedObjects(Session source, Type type, Session target)
+        {
+            foreach (BaseObject obj in target.GetObjects(type, null))
+                if (source.GetObjectByKey(type, obj.Oid) == null)
+                    target.Delete(obj);
+        }
+
+        public static BaseObject Update(Session source, BaseObject obj, Session target)
+        {
+            BaseObject copy = (BaseObject)target.GetObjectByKey(obj.GetType(), obj.Oid);
+            if (copy == null)
+            {
+                copy = (BaseObject)Activator.CreateInstance(obj.GetType());
+                copy.Oid = obj.Oid;
+            }
+            foreach (PropertyInfo property in target.Dictionary.GetProperties(obj.GetType()))
+            {
+                object value = property.GetValue(obj, null);
+                if (value is BaseObject)
+                    value = target.GetObjectByKey(property.PropertyType, ((BaseObject)value).Oid);
+                property.SetValue(copy, value, null);
+            }
+            target.Save(copy);
+            return copy;
+        }
+
+        public static void SyncBOObjects(Software sw, Software o)
+        {
+            foreach (BO bo in sw.CustomObjects)
+            {
+                Update(sw.Session, bo, o.Session);
+                foreach (BOProperty property in bo.Properties)
+                    Update(sw.Session, property, o.Session);
+            }
+        }
+    }
+}

@@ -1,0 +1,41 @@
+using DevExpress.Data.Filtering;
+using DevExpress.ExpressApp.Security;
+using DevExpress.Xpo;
+
+namespace QuabeRa.Builder.Core.Security
+{
+    public static class TigerSecurity
+    {
+        const string Administrators = "Administrators";
+
+        public static void CheckRoles(Session session)
+        {
+            SecuritySystemRole role = session.FindObject<SecuritySystemRole>(new CriteriaOperator("Name", Administrators));
+            if (role == null)
+            {
+                role = new SecuritySystemRole { Name = Administrators };
+                session.Save(role);
+            }
+            if (session.FindObject<SecuritySystemUser>(new CriteriaOperator("Role", role)) == null)
+                session.Save(new SecuritySystemUser { UserName = "Admin", Role = role });
+        }
+
+        public static SecuritySimple GetSecurity()
+        {
+            return new SecuritySimple(new AuthenticationStandard());
+        }
+
+        public static SecuritySimple GetAutoLoginSecurity()
+        {
+            return new SecuritySimple(new AutoLogonAuthentication());
+        }
+
+        class AutoLogonAuthentication : AuthenticationBase
+        {
+            public override SecuritySystemUser Authenticate(Session session)
+            {
+                return session.FindObject<SecuritySystemUser>(new CriteriaOperator("Role", session.FindObject<SecuritySystemRole>(new CriteriaOperator("Name", Administrators))));
+            }
+        }
+    }
+}

@@ -1,0 +1,12 @@
+-- Stand-in for a database made by the builder: sqlite3 sample.tsb < stubs/sample.sql
+CREATE TABLE Software (Oid, SoftwareTitle, TrialActivationSerial, SoftwareAddOn, TrialPeriodDays, Security, Customizable);
+INSERT INTO Software VALUES ('8a1c5a52-7e0b-4d8e-9a51-0c2f3e9b7d01', 'Sample Orders', 'QB-7F3K-22XM', 0, 3, 0, 0);
+CREATE TABLE Singleton (Oid);
+INSERT INTO Singleton VALUES ('8a1c5a52-7e0b-4d8e-9a51-0c2f3e9b7d02');
+CREATE TABLE BO (Oid, Software, BOName, AuditTrail);
+INSERT INTO BO VALUES ('8a1c5a52-7e0b-4d8e-9a51-0c2f3e9b7d03', '8a1c5a52-7e0b-4d8e-9a51-0c2f3e9b7d01', 'Sales Order', 1),
+    ('8a1c5a52-7e0b-4d8e-9a51-0c2f3e9b7d04', '8a1c5a52-7e0b-4d8e-9a51-0c2f3e9b7d01', 'Customer', 0);
+CREATE TABLE BOProperty (Oid, BO, PropertyName, PropertyType);
+INSERT INTO BOProperty VALUES ('8a1c5a52-7e0b-4d8e-9a51-0c2f3e9b7d05', '8a1c5a52-7e0b-4d8e-9a51-0c2f3e9b7d03', 'Order Date', 'DateTime'),
+    ('8a1c5a52-7e0b-4d8e-9a51-0c2f3e9b7d06', '8a1c5a52-7e0b-4d8e-9a51-0c2f3e9b7d03', 'Total', 'decimal'),
+    ('8a1c5a52-7e0b-4d8e-9a51-0c2f3e9b7d07', '8a1c5a52-7e0b-4d8e-9a51-0c2f3e9b7d04', 'Name', 'string');
