@@ -131,6 +131,8 @@ namespace DevExpress.ExpressApp.Win
 
     public class WinApplication : XafApplication
     {
+        Form mainForm;
+
         public ISplashScreen SplashScreen { get; set; }
         public IFrameTemplateFactory FrameTemplateFactory { get; set; }
 
@@ -146,14 +148,15 @@ namespace DevExpress.ExpressApp.Win
             if (SplashScreen != null)
                 SplashScreen.Stop();
             if (Security != null && !Security.Logon(ObjectSpaceProvider.CreateObjectSpace().Session))
-                Exit();
-            else
-                Application.Run(FrameTemplateFactory.CreateMainForm());
+                return;
+            mainForm = FrameTemplateFactory.CreateMainForm();
+            Application.Run(mainForm);
         }
 
         public void Exit()
         {
-            Application.Exit();
+            if (mainForm != null)
+                mainForm.Close();
         }
 
         public void HandleException(Exception e)
