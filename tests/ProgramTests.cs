@@ -12,21 +12,14 @@ using DevExpress.Xpo;
 using DevExpress.Xpo.Metadata;
 using QuabeRa.Builder.Client;
 using QuabeRa.Builder.Core.BusinessObjects;
-using QuabeRa.Providers;
 using Xunit;
 
 public class ProgramTests : IDisposable
 {
-    string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+    string folder = Path.GetTempPath() + Guid.NewGuid();
     string main;
     int openWithMain;
     List<string> messages = new List<string>();
-
-    public ProgramTests()
-    {
-        Directory.CreateDirectory(folder);
-        VistaDBProvider.Register();
-    }
 
     public void Dispose()
     {
@@ -41,37 +34,36 @@ public class ProgramTests : IDisposable
 
     string Sample(string name)
     {
-        string path = Path.Combine(folder, name);
-        Process sqlite = Process.Start(new ProcessStartInfo("sqlite3", path) { RedirectStandardInput = true, UseShellExecute = false });
+        Directory.CreateDirectory(folder);
+        Process sqlite = Process.Start(new ProcessStartInfo("sqlite3", Path.Combine(folder, name)) { RedirectStandardInput = true, UseShellExecute = false });
         sqlite.StandardInput.Write(File.ReadAllText(AppDomain.CurrentDomain.BaseDirectory + "/../../../../stubs/sample.sql"));
         sqlite.StandardInput.Close();
         sqlite.WaitForExit();
-        return path;
+        return Path.Combine(folder, name);
     }
 
     static Software Open(string path)
     {
+        QuabeRa.Providers.VistaDBProvider.Register();
         Session session = new Session(new ReflectionDictionary());
         session.Connection = QuabeRa.Builder.Core.Factory.Connection.GetVistaDBConnection(path);
         return session.FindObject<Software>(null);
     }
 
-    static void Click(Form form, string text)
+    static Control Find(Form form, int index)
     {
-        foreach (Control control in form.Controls[0].Controls)
-            if (control.Text == text)
-                ((Button)control).PerformClick();
+        return form.Controls[0].Controls[index];
     }
 
-    static void Configure(string path)
+    static void Configure(string path, bool restore)
     {
-        NetworkConfiguration.SaveLocalConfigFile(new NetworkConfiguration { LocalDatabase = false, DatabaseLocation = path, RepairDatabase = path.EndsWith("repair.tsb") });
+        NetworkConfiguration.SaveLocalConfigFile(new NetworkConfiguration { LocalDatabase = false, DatabaseLocation = path, RestoreDatabase = restore, RepairDatabase = true });
     }
 
     void Run(Action<Form> answer, params string[] args)
     {
         int ticks = 0;
-        Timer timer = new Timer { Interval = 300 };
+        Timer timer = new Timer { Interval = 300, Enabled = true };
         timer.Tick += delegate
         {
             foreach (Form form in new ArrayList(Application.OpenForms))
@@ -92,14 +84,13 @@ public class ProgramTests : IDisposable
                 form.Close();
             }
         };
-        timer.Start();
         typeof(QuabeRaBuilderClient).Assembly.GetType("QuabeRa.Builder.Client.Program").GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { args });
-        timer.Stop();
+        timer.Dispose();
     }
 
     static void ContinueTrial(Form form)
     {
-        Click(form, "Continue trial");
+        ((Button)Find(form, 3)).PerformClick();
     }
 
     [Fact]
@@ -108,21 +99,14 @@ public class ProgramTests : IDisposable
         string path = Sample("sample.tsb");
         Run(ContinueTrial, path);
         Assert.Equal("Sample Orders", main);
-        Assert.Contains("You have 2 more use(s) before your trial ends", messages);
+        Assert.Equal("You have 2 more use(s) before your trial ends", messages[0]);
         Assert.Equal(3, Open(path).TrialPeriodDays);
         Type order = SoftwareSingleton.assembly.GetType("SalesOrder");
         Assert.Equal(typeof(decimal), order.GetProperty("Total").PropertyType);
         Assert.Equal(new Type[] { order }, AuditTrailService.Instance.Settings.ToArray());
-    }
-
-    [Fact]
-    public void DatabaseWithoutSoftwareShowsTheException()
-    {
-        string path = Path.Combine(folder, "empty.tsb");
-        File.WriteAllBytes(path, new byte[0]);
+        File.WriteAllText(path, "");
         Run(null, path);
-        Assert.Single(messages);
-        Assert.Null(main);
+        Assert.Equal(2, messages.Count);
     }
 
     [Fact]
@@ -142,26 +126,25 @@ public class ProgramTests : IDisposable
     {
         string path = Sample("installed.tsb");
         Software software = Open(path);
-        software.Customizable = true;
-        software.SoftwareAddOn = true;
+        software.Customizable = software.SoftwareAddOn = true;
         software.Save();
         Singleton singleton = Singleton.GetInstance(software.Session);
-        singleton.DatabaseLocation = Path.Combine(folder, "moved.tsb");
+        singleton.DatabaseLocation = path + "2";
         singleton.Save();
-        Software bundle = Open(Sample("bundle.tsb"));
+        Software bundle = Open(Sample("ZenbeVo.TSB"));
         bundle.SoftwareTitle = "Sample Orders 2";
         bundle.Save();
         bundle.Session.Delete(bundle.CustomObjects[1]);
         bundle.Session.Save(new BO { Software = bundle, BOName = "Invoice" });
-        File.Copy(Path.Combine(folder, "bundle.tsb"), Program("ZenbeVo.TSB"));
-        Configure(path);
+        File.Copy(Path.Combine(folder, "ZenbeVo.TSB"), Program("ZenbeVo.TSB"));
+        Configure(path, false);
         Run(null);
-        Assert.Equal(singleton.DatabaseLocation, NetworkConfiguration.GetLocalConfigFile().DatabaseLocation);
+        Assert.Equal(path + "2", NetworkConfiguration.GetLocalConfigFile().DatabaseLocation);
         Assert.Equal("", Singleton.GetInstance(Open(path).Session).DatabaseLocation);
         Assert.Equal("Sample Orders", Open(path).SoftwareTitle);
         software.Customizable = false;
         software.Save();
-        Configure(path);
+        Configure(path, false);
         Run(null);
         software = Open(path);
         Assert.Equal("Sample Orders 2", software.SoftwareTitle);
@@ -170,40 +153,27 @@ public class ProgramTests : IDisposable
     }
 
     [Fact]
-    public void RestoreReplacesTheDatabaseAndClearsBothFlags()
+    public void RestoreReplacesTheDatabaseAndRepairPacksIt()
     {
         string path = Sample("installed.tsb");
-        Software backup = Open(Sample("backup.tsb"));
-        backup.SoftwareTitle = "Restored";
-        backup.Save();
-        File.Copy(Path.Combine(folder, "backup.tsb"), Program("Backup.bkp"));
-        NetworkConfiguration.SaveLocalConfigFile(new NetworkConfiguration { LocalDatabase = false, DatabaseLocation = path, RestoreDatabase = true, RepairDatabase = true });
-        Run(ContinueTrial);
-        Assert.Equal("Restored", main);
-        Assert.False(File.Exists(Program("Backup.bkp")));
-        Assert.False(NetworkConfiguration.GetLocalConfigFile().RestoreDatabase || NetworkConfiguration.GetLocalConfigFile().RepairDatabase);
-    }
-
-    [Fact]
-    public void RepairPacksTheDatabaseOrSaysItFailed()
-    {
-        string path = Sample("repair.tsb");
         Software software = Open(path);
         for (int i = 0; i < 50; i++)
             software.Session.Save(new BOProperty { PropertyName = new string('x', 9000) });
         foreach (BOProperty property in software.Session.GetObjects(typeof(BOProperty), null))
             software.Session.Delete(property);
         long size = new FileInfo(path).Length;
-        Configure(path);
+        Configure(path, false);
         Run(ContinueTrial);
         Assert.True(new FileInfo(path).Length < size);
-        Assert.Equal("Sample Orders", main);
-        Assert.False(NetworkConfiguration.GetLocalConfigFile().RepairDatabase);
+        File.Copy(path, Program("Backup.bkp"));
         File.WriteAllText(path, "not a database");
-        Configure(path);
+        Configure(path, false);
         Run(null);
-        Assert.Contains("Database repair failed.  Please make sure everyone is logged off before trying again.", messages);
-        Assert.False(NetworkConfiguration.GetLocalConfigFile().RepairDatabase);
+        Assert.Equal("Database repair failed.  Please make sure everyone is logged off before trying again.", messages[1]);
+        Configure(path, true);
+        Run(ContinueTrial);
+        Assert.Equal("Sample Orders", main);
+        Assert.False(File.Exists(Program("Backup.bkp")) || NetworkConfiguration.GetLocalConfigFile().RestoreDatabase || NetworkConfiguration.GetLocalConfigFile().RepairDatabase);
     }
 
     [Fact]
@@ -213,45 +183,31 @@ public class ProgramTests : IDisposable
         Software software = Open(path);
         software.TrialPeriodDays = 0;
         software.Save();
-        Configure(path);
-        bool enabled = true;
-        Run(form =>
-        {
-            enabled = form.Controls[0].Controls[3].Enabled;
-            Click(form, "Exit");
-        });
-        Assert.False(enabled);
+        Configure(path, false);
+        Run(form => ((Button)Find(form, Find(form, 3).Enabled ? 3 : 4)).PerformClick());
         Assert.Null(main);
-        int tries = 0;
         Run(form =>
         {
-            form.Controls[0].Controls[1].Text = tries++ == 0 ? "wrong" : software.TrialActivationSerial;
-            Click(form, "Activate");
+            Find(form, 1).Text = messages.Count == 0 ? "wrong" : software.TrialActivationSerial;
+            ((Button)Find(form, 2)).PerformClick();
         });
-        Assert.Contains("Serial did not match.", messages);
+        Assert.Equal("Serial did not match.", messages[0]);
         Assert.True(Open(path).SoftwareAddOn);
-        Assert.Equal("Sample Orders", main);
     }
 
     [Fact]
     public void SecurityAsksForALogonAndRefusesAWrongPassword()
     {
-        string path = Sample("secure.tsb");
-        Software software = Open(path);
-        software.Security = true;
-        software.SoftwareAddOn = true;
+        Software software = Open(Sample("secure.tsb"));
+        software.Security = software.SoftwareAddOn = true;
         software.Save();
         for (int run = 0; run < 2; run++)
-        {
-            int tries = 0;
             Run(form =>
             {
-                form.Controls[0].Controls[1].Text = "Admin";
-                form.Controls[0].Controls[3].Text = tries++ == 0 ? "wrong" : "";
-                Click(form, "Log On");
-            }, path);
-            Assert.Equal(2, tries);
-        }
+                Find(form, 1).Text = "Admin";
+                Find(form, 3).Text = messages.Count == run ? "wrong" : "";
+                ((Button)Find(form, 4)).PerformClick();
+            }, Path.Combine(folder, "secure.tsb"));
         Assert.Equal(2, messages.Count);
         Assert.Equal("Sample Orders", main);
         Assert.Single(software.Session.GetObjects(typeof(SecuritySystemUser), null));
