@@ -17,7 +17,7 @@ namespace QuabeRa.Providers
 
         public static void Register()
         {
-            XpoDefault.RegisterProvider(typeof(VistaDBConnection), connection => new VistaDBProvider(connection));
+            XpoDefault.Providers[typeof(VistaDBConnection)] = connection => new VistaDBProvider(connection);
         }
     }
 }

@@ -72,18 +72,11 @@ namespace DevExpress.Xpo
 
     public static class XpoDefault
     {
-        static Dictionary<Type, Func<IDbConnection, IDataLayer>> providers = new Dictionary<Type, Func<IDbConnection, IDataLayer>>();
-
-        public static void RegisterProvider(Type connectionType, Func<IDbConnection, IDataLayer> create)
-        {
-            providers[connectionType] = create;
-        }
+        public static readonly Dictionary<Type, Func<IDbConnection, IDataLayer>> Providers = new Dictionary<Type, Func<IDbConnection, IDataLayer>>();
 
         public static IDataLayer GetDataLayer(IDbConnection connection, XPDictionary dictionary, AutoCreateOption autoCreateOption)
         {
-            if (!providers.ContainsKey(connection.GetType()))
-                throw new InvalidOperationException(string.Format("No XPO provider is registered for {0}.", connection.GetType().Name));
-            IDataLayer layer = providers[connection.GetType()](connection);
+            IDataLayer layer = Providers[connection.GetType()](connection);
             layer.Dictionary = dictionary;
             return layer;
         }
@@ -116,59 +109,41 @@ namespace DevExpress.Xpo
             set { DataLayer = XpoDefault.GetDataLayer(value, Dictionary, AutoCreateOption.SchemaOnly); }
         }
 
-        IDbCommand Command(string sql, params object[] values)
+        DataTable Execute(Type type, string sql, params object[] values)
         {
             if (Connection.State != ConnectionState.Open)
                 Connection.Open();
             IDbCommand command = Connection.CreateCommand();
-            command.CommandText = sql;
-            for (int i = 0; i < values.Length; i++)
+            command.CommandText = string.Format(sql, type.Name);
+            foreach (object value in values)
             {
                 IDbDataParameter parameter = command.CreateParameter();
-                parameter.ParameterName = "@p" + i;
-                parameter.Value = values[i] is BaseObject ? ((BaseObject)values[i]).Oid.ToString() : values[i] is Guid ? values[i].ToString() : values[i] ?? DBNull.Value;
+                parameter.Value = value is BaseObject ? ((BaseObject)value).Oid.ToString() : value is Guid ? value.ToString() : value ?? DBNull.Value;
                 command.Parameters.Add(parameter);
             }
-            return command;
+            DataTable table = new DataTable();
+            using (IDataReader reader = command.ExecuteReader())
+                table.Load(reader);
+            return table;
         }
 
         void UpdateSchema(Type type)
         {
             if (!updated.Add(type))
                 return;
-            List<string> columns = new List<string>();
-            try
-            {
-                using (IDataReader reader = Command(string.Format("SELECT * FROM [{0}] WHERE 1 = 0", type.Name)).ExecuteReader())
-                    for (int i = 0; i < reader.FieldCount; i++)
-                        columns.Add(reader.GetName(i));
-            }
-            catch (Exception)
-            {
-                Command(string.Format("CREATE TABLE [{0}] ([Oid] PRIMARY KEY)", type.Name)).ExecuteNonQuery();
-                columns.Add("Oid");
-            }
+            Execute(type, "CREATE TABLE IF NOT EXISTS [{0}] ([Oid] PRIMARY KEY)");
+            DataColumnCollection columns = Execute(type, "SELECT * FROM [{0}] WHERE 0 = 1").Columns;
             foreach (PropertyInfo property in Dictionary.GetProperties(type))
                 if (!columns.Contains(property.Name))
-                    Command(string.Format("ALTER TABLE [{0}] ADD COLUMN [{1}]", type.Name, property.Name)).ExecuteNonQuery();
+                    Execute(type, "ALTER TABLE [{0}] ADD COLUMN [" + property.Name + "]");
         }
 
         public List<object> GetObjects(Type type, CriteriaOperator criteria)
         {
             UpdateSchema(type);
-            List<Dictionary<string, object>> rows = new List<Dictionary<string, object>>();
-            string sql = string.Format("SELECT * FROM [{0}]", type.Name);
-            if (criteria != null)
-                sql += string.Format(" WHERE [{0}] = @p0", criteria.PropertyName);
-            using (IDataReader reader = Command(sql, criteria == null ? new object[0] : new object[] { criteria.Value }).ExecuteReader())
-                while (reader.Read())
-                {
-                    rows.Add(new Dictionary<string, object>());
-                    for (int i = 0; i < reader.FieldCount; i++)
-                        rows[rows.Count - 1][reader.GetName(i)] = reader.GetValue(i);
-                }
             List<object> result = new List<object>();
-            foreach (Dictionary<string, object> row in rows)
+            DataTable table = criteria == null ? Execute(type, "SELECT * FROM [{0}]") : Execute(type, "SELECT * FROM [{0}] WHERE [" + criteria.PropertyName + "] = ?", criteria.Value);
+            foreach (DataRow row in table.Rows)
             {
                 Guid oid = new Guid(row["Oid"].ToString());
                 if (!objects.ContainsKey(oid))
@@ -225,24 +200,14 @@ namespace DevExpress.Xpo
         protected virtual void Flush()
         {
             foreach (BaseObject obj in deleted)
-                Command(string.Format("DELETE FROM [{0}] WHERE [Oid] = @p0", obj.GetType().Name), obj.Oid).ExecuteNonQuery();
+                Execute(obj.GetType(), "DELETE FROM [{0}] WHERE [Oid] = ?", obj.Oid);
             foreach (BaseObject obj in saved)
             {
                 UpdateSchema(obj.GetType());
-                List<string> columns = new List<string>();
-                List<object> values = new List<object>();
-                foreach (PropertyInfo property in Dictionary.GetProperties(obj.GetType()))
-                {
-                    columns.Add(string.Format("[{0}] = @p{1}", property.Name, values.Count));
-                    values.Add(property.GetValue(obj, null));
-                }
-                values.Add(obj.Oid);
-                string update = string.Format("UPDATE [{0}] SET {1} WHERE [Oid] = @p{2}", obj.GetType().Name, string.Join(", ", columns), columns.Count);
-                if (Command(update, values.ToArray()).ExecuteNonQuery() == 0)
-                {
-                    Command(string.Format("INSERT INTO [{0}] ([Oid]) VALUES (@p0)", obj.GetType().Name), obj.Oid).ExecuteNonQuery();
-                    Command(update, values.ToArray()).ExecuteNonQuery();
-                }
+                PropertyInfo[] properties = Dictionary.GetProperties(obj.GetType());
+                Execute(obj.GetType(), "DELETE FROM [{0}] WHERE [Oid] = ?", obj.Oid);
+                Execute(obj.GetType(), string.Format("INSERT INTO [{{0}}] ([{0}]) VALUES ({1})", string.Join("], [", Array.ConvertAll(properties, p => p.Name)), string.Join(", ", Array.ConvertAll(properties, p => "?"))),
+                    Array.ConvertAll(properties, p => p.GetValue(obj, null)));
             }
             saved.Clear();
             deleted.Clear();
