@@ -17,6 +17,7 @@ using Xunit;
 public class ProgramTests : IDisposable
 {
     string folder = Path.GetTempPath() + Guid.NewGuid();
+    string program = Application.StartupPath + "/";
     string main;
     int openWithMain;
     List<string> messages = new List<string>();
@@ -24,22 +25,14 @@ public class ProgramTests : IDisposable
     public void Dispose()
     {
         foreach (string name in new string[] { "Network.xml", "Client.xml", "Backup.bkp", "Client.TSB", "ZenbeVo.TSB" })
-            File.Delete(Program(name));
-    }
-
-    static string Program(string name)
-    {
-        return Path.Combine(Application.StartupPath, name);
+            File.Delete(program + name);
     }
 
     string Sample(string name)
     {
         Directory.CreateDirectory(folder);
-        Process sqlite = Process.Start(new ProcessStartInfo("sqlite3", Path.Combine(folder, name)) { RedirectStandardInput = true, UseShellExecute = false });
-        sqlite.StandardInput.Write(File.ReadAllText(AppDomain.CurrentDomain.BaseDirectory + "/../../../../stubs/sample.sql"));
-        sqlite.StandardInput.Close();
-        sqlite.WaitForExit();
-        return Path.Combine(folder, name);
+        Process.Start("sh", string.Format("-c 'sqlite3 {0}/{1} < {2}/../../../../stubs/sample.sql'", folder, name, AppDomain.CurrentDomain.BaseDirectory)).WaitForExit();
+        return folder + "/" + name;
     }
 
     static Software Open(string path)
@@ -88,9 +81,14 @@ public class ProgramTests : IDisposable
         timer.Dispose();
     }
 
+    static void Click(Form form, int index)
+    {
+        ((Button)Find(form, index)).PerformClick();
+    }
+
     static void ContinueTrial(Form form)
     {
-        ((Button)Find(form, 3)).PerformClick();
+        Click(form, 3);
     }
 
     [Fact]
@@ -112,12 +110,12 @@ public class ProgramTests : IDisposable
     [Fact]
     public void FirstRunInstallsClientTsbAtTheLocalDatabase()
     {
-        File.Copy(Sample("client.tsb"), Program("Client.TSB"));
-        File.WriteAllText(Program("Client.xml"), "<ClientConfiguration><SoftwareID>4711</SoftwareID></ClientConfiguration>");
+        File.Copy(Sample("client.tsb"), program + "Client.TSB");
+        File.WriteAllText(program + "Client.xml", "<ClientConfiguration><SoftwareID>4711</SoftwareID></ClientConfiguration>");
         string path = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "/TSbuilder/TSbuilder_4711";
         Run(ContinueTrial);
         Assert.Equal(2, Open(path + "/ZenbeVo.TSB").TrialPeriodDays);
-        Assert.False(File.Exists(Program("Client.TSB")) || File.Exists(Program("ZenbeVo.TSB")));
+        Assert.False(File.Exists(program + "Client.TSB") || File.Exists(program + "ZenbeVo.TSB"));
         Directory.Delete(path, true);
     }
 
@@ -136,7 +134,7 @@ public class ProgramTests : IDisposable
         bundle.Save();
         bundle.Session.Delete(bundle.CustomObjects[1]);
         bundle.Session.Save(new BO { Software = bundle, BOName = "Invoice" });
-        File.Copy(Path.Combine(folder, "ZenbeVo.TSB"), Program("ZenbeVo.TSB"));
+        File.Copy(folder + "/ZenbeVo.TSB", program + "ZenbeVo.TSB");
         Configure(path, false);
         Run(null);
         Assert.Equal(path + "2", NetworkConfiguration.GetLocalConfigFile().DatabaseLocation);
@@ -149,7 +147,7 @@ public class ProgramTests : IDisposable
         software = Open(path);
         Assert.Equal("Sample Orders 2", software.SoftwareTitle);
         Assert.Equal(new string[] { "Sales Order", "Invoice" }, software.CustomObjects.ConvertAll(b => b.BOName));
-        Assert.False(File.Exists(Program("ZenbeVo.TSB")));
+        Assert.False(File.Exists(program + "ZenbeVo.TSB"));
     }
 
     [Fact]
@@ -165,7 +163,7 @@ public class ProgramTests : IDisposable
         Configure(path, false);
         Run(ContinueTrial);
         Assert.True(new FileInfo(path).Length < size);
-        File.Copy(path, Program("Backup.bkp"));
+        File.Copy(path, program + "Backup.bkp");
         File.WriteAllText(path, "not a database");
         Configure(path, false);
         Run(null);
@@ -173,7 +171,7 @@ public class ProgramTests : IDisposable
         Configure(path, true);
         Run(ContinueTrial);
         Assert.Equal("Sample Orders", main);
-        Assert.False(File.Exists(Program("Backup.bkp")) || NetworkConfiguration.GetLocalConfigFile().RestoreDatabase || NetworkConfiguration.GetLocalConfigFile().RepairDatabase);
+        Assert.False(File.Exists(program + "Backup.bkp") || NetworkConfiguration.GetLocalConfigFile().RestoreDatabase || NetworkConfiguration.GetLocalConfigFile().RepairDatabase);
     }
 
     [Fact]
@@ -184,12 +182,12 @@ public class ProgramTests : IDisposable
         software.TrialPeriodDays = 0;
         software.Save();
         Configure(path, false);
-        Run(form => ((Button)Find(form, Find(form, 3).Enabled ? 3 : 4)).PerformClick());
+        Run(form => Click(form, Find(form, 3).Enabled ? 3 : 4));
         Assert.Null(main);
         Run(form =>
         {
             Find(form, 1).Text = messages.Count == 0 ? "wrong" : software.TrialActivationSerial;
-            ((Button)Find(form, 2)).PerformClick();
+            Click(form, 2);
         });
         Assert.Equal("Serial did not match.", messages[0]);
         Assert.True(Open(path).SoftwareAddOn);
@@ -206,8 +204,8 @@ public class ProgramTests : IDisposable
             {
                 Find(form, 1).Text = "Admin";
                 Find(form, 3).Text = messages.Count == run ? "wrong" : "";
-                ((Button)Find(form, 4)).PerformClick();
-            }, Path.Combine(folder, "secure.tsb"));
+                Click(form, 4);
+            }, folder + "/secure.tsb");
         Assert.Equal(2, messages.Count);
         Assert.Equal("Sample Orders", main);
         Assert.Single(software.Session.GetObjects(typeof(SecuritySystemUser), null));

@@ -36,45 +36,31 @@ namespace DevExpress.ExpressApp.Xpo
 
 namespace DevExpress.ExpressApp
 {
+    public interface ISplashScreen
+    {
+        void Start();
+        void Stop();
+    }
+
     public class XafTypesInfo : List<Type>
     {
-        static XafTypesInfo instance = new XafTypesInfo();
-        static XpoTypeInfoSource source = new XpoTypeInfoSource();
-
-        public static XafTypesInfo Instance
-        {
-            get { return instance; }
-        }
-
-        public static XpoTypeInfoSource XpoTypeInfoSource
-        {
-            get { return source; }
-        }
-
-        public void RegisterEntity(Type type)
-        {
-            Add(type);
-        }
+        public static readonly XafTypesInfo Instance = new XafTypesInfo();
+        public static readonly XpoTypeInfoSource XpoTypeInfoSource = new XpoTypeInfoSource();
     }
 
     public class XpoTypeInfoSource
     {
-        XPDictionary dictionary = new ReflectionDictionary();
-
-        public XPDictionary XPDictionary
-        {
-            get { return dictionary; }
-        }
+        public readonly XPDictionary XPDictionary = new ReflectionDictionary();
     }
 
     public class ObjectSpace
     {
+        public readonly UnitOfWork Session;
+
         public ObjectSpace(UnitOfWork unitOfWork, XafTypesInfo typesInfo)
         {
             Session = unitOfWork;
         }
-
-        public UnitOfWork Session { get; private set; }
     }
 
     public class ObjectSpaceProviderSimple
@@ -102,10 +88,13 @@ namespace DevExpress.ExpressApp
         public event EventHandler SetupComplete;
         public ModelNode Model { get; private set; }
         public SecuritySimple Security { get; set; }
+        public ISplashScreen SplashScreen { get; set; }
         public ObjectSpaceProviderSimple ObjectSpaceProvider { get; private set; }
 
-        public virtual void Setup(string applicationName, ObjectSpaceProviderSimple objectSpaceProvider)
+        public void Setup(string applicationName, ObjectSpaceProviderSimple objectSpaceProvider)
         {
+            if (SplashScreen != null)
+                SplashScreen.Start();
             ObjectSpaceProvider = objectSpaceProvider;
             Model = new ModelNode();
             Model.SetAttribute("Title", applicationName);
@@ -118,12 +107,6 @@ namespace DevExpress.ExpressApp
 
 namespace DevExpress.ExpressApp.Win
 {
-    public interface ISplashScreen
-    {
-        void Start();
-        void Stop();
-    }
-
     public interface IFrameTemplateFactory
     {
         Form CreateMainForm();
@@ -133,15 +116,7 @@ namespace DevExpress.ExpressApp.Win
     {
         Form mainForm;
 
-        public ISplashScreen SplashScreen { get; set; }
         public IFrameTemplateFactory FrameTemplateFactory { get; set; }
-
-        public override void Setup(string applicationName, ObjectSpaceProviderSimple objectSpaceProvider)
-        {
-            if (SplashScreen != null)
-                SplashScreen.Start();
-            base.Setup(applicationName, objectSpaceProvider);
-        }
 
         public void Start()
         {
@@ -185,13 +160,7 @@ namespace DevExpress.Persistent.AuditTrail
 
     public class AuditTrailService
     {
-        static AuditTrailService instance = new AuditTrailService();
-
-        public static AuditTrailService Instance
-        {
-            get { return instance; }
-        }
-
+        public static readonly AuditTrailService Instance = new AuditTrailService();
         public event CustomizeAuditSettingsEventHandler CustomizeAuditTrailSettings;
         public AuditTrailSettings Settings { get; private set; }
 

@@ -54,18 +54,16 @@ namespace DevExpress.ExpressApp.Security
 
     public class SecuritySimple
     {
+        AuthenticationBase authentication;
+
         public SecuritySimple(AuthenticationBase authentication)
         {
-            Authentication = authentication;
+            this.authentication = authentication;
         }
-
-        public AuthenticationBase Authentication { get; private set; }
-        public SecuritySystemUser User { get; private set; }
 
         public bool Logon(Session session)
         {
-            User = Authentication.Authenticate(session);
-            return User != null;
+            return authentication.Authenticate(session) != null;
         }
     }
 }

@@ -12,14 +12,14 @@ namespace DevExpress.Data.Filtering
 {
     public class CriteriaOperator
     {
+        public readonly string PropertyName;
+        public readonly object Value;
+
         public CriteriaOperator(string propertyName, object value)
         {
             PropertyName = propertyName;
             Value = value;
         }
-
-        public string PropertyName { get; private set; }
-        public object Value { get; private set; }
     }
 }
 
@@ -85,8 +85,7 @@ namespace DevExpress.Xpo
     public class Session : IDisposable
     {
         Dictionary<Guid, BaseObject> objects = new Dictionary<Guid, BaseObject>();
-        List<BaseObject> saved = new List<BaseObject>();
-        List<BaseObject> deleted = new List<BaseObject>();
+        Dictionary<BaseObject, bool> changes = new Dictionary<BaseObject, bool>();
         HashSet<Type> updated = new HashSet<Type>();
 
         public Session(XPDictionary dictionary)
@@ -163,11 +162,9 @@ namespace DevExpress.Xpo
 
         object FromStore(object value, Type type)
         {
-            if (type == typeof(Guid))
-                return new Guid(value.ToString());
             if (typeof(BaseObject).IsAssignableFrom(type))
                 return GetObjectByKey(type, new Guid(value.ToString()));
-            return Convert.ChangeType(value, type);
+            return type == typeof(Guid) ? new Guid(value.ToString()) : Convert.ChangeType(value, type);
         }
 
         public object GetObjectByKey(Type type, Guid oid)
@@ -186,31 +183,30 @@ namespace DevExpress.Xpo
         {
             obj.Session = this;
             objects[obj.Oid] = obj;
-            saved.Add(obj);
+            changes[obj] = true;
             Flush();
         }
 
         public void Delete(BaseObject obj)
         {
             objects.Remove(obj.Oid);
-            deleted.Add(obj);
+            changes[obj] = false;
             Flush();
         }
 
         protected virtual void Flush()
         {
-            foreach (BaseObject obj in deleted)
-                Execute(obj.GetType(), "DELETE FROM [{0}] WHERE [Oid] = ?", obj.Oid);
-            foreach (BaseObject obj in saved)
+            foreach (KeyValuePair<BaseObject, bool> change in changes)
             {
-                UpdateSchema(obj.GetType());
-                PropertyInfo[] properties = Dictionary.GetProperties(obj.GetType());
-                Execute(obj.GetType(), "DELETE FROM [{0}] WHERE [Oid] = ?", obj.Oid);
-                Execute(obj.GetType(), string.Format("INSERT INTO [{{0}}] ([{0}]) VALUES ({1})", string.Join("], [", Array.ConvertAll(properties, p => p.Name)), string.Join(", ", Array.ConvertAll(properties, p => "?"))),
-                    Array.ConvertAll(properties, p => p.GetValue(obj, null)));
+                Type type = change.Key.GetType();
+                PropertyInfo[] properties = Dictionary.GetProperties(type);
+                UpdateSchema(type);
+                Execute(type, "DELETE FROM [{0}] WHERE [Oid] = ?", change.Key.Oid);
+                if (change.Value)
+                    Execute(type, string.Format("INSERT INTO [{{0}}] ([{0}]) VALUES ({1})", string.Join("], [", Array.ConvertAll(properties, p => p.Name)), string.Join(", ", Array.ConvertAll(properties, p => "?"))),
+                        Array.ConvertAll(properties, p => p.GetValue(change.Key, null)));
             }
-            saved.Clear();
-            deleted.Clear();
+            changes.Clear();
         }
 
         public void Dispose()

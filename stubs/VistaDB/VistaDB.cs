@@ -74,12 +74,7 @@ namespace VistaDB.DDA
 {
     public class VistaDBEngine
     {
-        static VistaDBEngine connections = new VistaDBEngine();
-
-        public static VistaDBEngine Connections
-        {
-            get { return connections; }
-        }
+        public static readonly VistaDBEngine Connections = new VistaDBEngine();
 
         public VistaDBEngine OpenDDA()
         {
@@ -88,12 +83,10 @@ namespace VistaDB.DDA
 
         public void PackDatabase(string fileName, string password, bool backup, Action<int> callback)
         {
-            using (VistaDB.Provider.VistaDBConnection connection = new VistaDB.Provider.VistaDBConnection("Data Source=" + fileName))
+            using (SqliteConnection connection = new SqliteConnection("Data Source=" + fileName + ";FailIfMissing=True"))
             {
                 connection.Open();
-                DbCommand command = connection.CreateCommand();
-                command.CommandText = "VACUUM";
-                command.ExecuteNonQuery();
+                new SqliteCommand("VACUUM", connection).ExecuteNonQuery();
             }
         }
     }

@@ -25,8 +25,7 @@ namespace QuabeRa.Builder.Core.Builder
             CompilerResults results = new CSharpCodeProvider().CompileAssemblyFromSource(parameters, code.ToString());
             if (results.Errors.HasErrors)
                 throw new InvalidOperationException(results.Errors[0].ErrorText);
-            foreach (Type type in results.CompiledAssembly.GetTypes())
-                XafTypesInfo.Instance.RegisterEntity(type);
+            XafTypesInfo.Instance.AddRange(results.CompiledAssembly.GetTypes());
             return results.CompiledAssembly;
         }
     }

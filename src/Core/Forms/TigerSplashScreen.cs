@@ -1,7 +1,7 @@
 using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
-using DevExpress.ExpressApp.Win;
+using DevExpress.ExpressApp;
 using DevExpress.XtraEditors;
 
 namespace QuabeRa.Builder.Core.Forms
