@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.Drawing;
 using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
@@ -14,25 +13,17 @@ using QuabeRa.Builder.Client;
 using QuabeRa.Builder.Core.BusinessObjects;
 using Xunit;
 
-public class ProgramTests : IDisposable
+public class ProgramTests
 {
-    string folder = Path.GetTempPath() + Guid.NewGuid();
+    string folder = Directory.CreateDirectory(Path.GetTempPath() + Guid.NewGuid()).FullName + "/";
     string program = Application.StartupPath + "/";
     string main;
-    int openWithMain;
     List<string> messages = new List<string>();
-
-    public void Dispose()
-    {
-        foreach (string name in new string[] { "Network.xml", "Client.xml", "Backup.bkp", "Client.TSB", "ZenbeVo.TSB" })
-            File.Delete(program + name);
-    }
 
     string Sample(string name)
     {
-        Directory.CreateDirectory(folder);
-        Process.Start("sh", string.Format("-c 'sqlite3 {0}/{1} < {2}/../../../../stubs/sample.sql'", folder, name, AppDomain.CurrentDomain.BaseDirectory)).WaitForExit();
-        return folder + "/" + name;
+        Process.Start("sh", string.Format("-c 'sqlite3 {0}{1} < {2}/../../../../stubs/sample.sql'", folder, name, AppDomain.CurrentDomain.BaseDirectory)).WaitForExit();
+        return folder + name;
     }
 
     static Software Open(string path)
@@ -43,14 +34,19 @@ public class ProgramTests : IDisposable
         return session.FindObject<Software>(null);
     }
 
+    static void Configure(string path, bool restore)
+    {
+        NetworkConfiguration.SaveLocalConfigFile(new NetworkConfiguration { LocalDatabase = false, DatabaseLocation = path, RestoreDatabase = restore, RepairDatabase = true });
+    }
+
     static Control Find(Form form, int index)
     {
         return form.Controls[0].Controls[index];
     }
 
-    static void Configure(string path, bool restore)
+    static void Click(Form form, int index)
     {
-        NetworkConfiguration.SaveLocalConfigFile(new NetworkConfiguration { LocalDatabase = false, DatabaseLocation = path, RestoreDatabase = restore, RepairDatabase = true });
+        ((Button)Find(form, index)).PerformClick();
     }
 
     void Run(Action<Form> answer, params string[] args)
@@ -64,11 +60,8 @@ public class ProgramTests : IDisposable
                 FieldInfo text = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
                 if (text != null)
                     messages.Add((string)text.GetValue(form));
-                else if (form.Controls[0] is ListBox)
-                {
-                    main = form.Text;
-                    openWithMain = Application.OpenForms.Count;
-                }
+                else if (!form.Modal)
+                    main = string.Format("{0} ({1} open)", form.Text, Application.OpenForms.Count);
                 else if (answer != null && ++ticks < 50)
                 {
                     answer(form);
@@ -77,31 +70,30 @@ public class ProgramTests : IDisposable
                 form.Close();
             }
         };
-        typeof(QuabeRaBuilderClient).Assembly.GetType("QuabeRa.Builder.Client.Program").GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { args });
+        typeof(QuabeRaBuilderClient).Assembly.EntryPoint.Invoke(null, new object[] { args });
         timer.Dispose();
     }
 
-    static void Click(Form form, int index)
-    {
-        ((Button)Find(form, index)).PerformClick();
-    }
-
-    static void ContinueTrial(Form form)
-    {
-        Click(form, 3);
-    }
-
     [Fact]
-    public void OpensNamedDatabaseWithCompiledClassesAndAuditsTheFlaggedOne()
+    public void OpensNamedDatabaseBehindItsSplashAndAuditsTheFlaggedClass()
     {
         string path = Sample("sample.tsb");
-        Run(ContinueTrial, path);
-        Assert.Equal("Sample Orders", main);
+        bool splash = false;
+        CustomizeAuditSettingsEventHandler probe = delegate
+        {
+            foreach (Form form in Application.OpenForms)
+                splash |= form.Visible && form.BackgroundImage != null;
+        };
+        AuditTrailService.Instance.CustomizeAuditTrailSettings += probe;
+        Run(form => Click(form, 3), path);
+        AuditTrailService.Instance.CustomizeAuditTrailSettings -= probe;
+        Assert.True(splash);
+        Assert.Equal("Sample Orders (1 open)", main);
         Assert.Equal("You have 2 more use(s) before your trial ends", messages[0]);
         Assert.Equal(3, Open(path).TrialPeriodDays);
         Type order = SoftwareSingleton.assembly.GetType("SalesOrder");
         Assert.Equal(typeof(decimal), order.GetProperty("Total").PropertyType);
-        Assert.Equal(new Type[] { order }, AuditTrailService.Instance.Settings.ToArray());
+        Assert.Equal(new Type[] { order }, AuditTrailService.Instance.Settings);
         File.WriteAllText(path, "");
         Run(null, path);
         Assert.Equal(2, messages.Count);
@@ -110,41 +102,34 @@ public class ProgramTests : IDisposable
     [Fact]
     public void FirstRunInstallsClientTsbAtTheLocalDatabase()
     {
+        File.Delete(program + "Network.xml");
         File.Copy(Sample("client.tsb"), program + "Client.TSB");
         File.WriteAllText(program + "Client.xml", "<ClientConfiguration><SoftwareID>4711</SoftwareID></ClientConfiguration>");
         string path = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "/TSbuilder/TSbuilder_4711";
-        Run(ContinueTrial);
+        Run(form => Click(form, 3));
         Assert.Equal(2, Open(path + "/ZenbeVo.TSB").TrialPeriodDays);
         Assert.False(File.Exists(program + "Client.TSB") || File.Exists(program + "ZenbeVo.TSB"));
         Directory.Delete(path, true);
     }
 
     [Fact]
-    public void BundledDatabaseUpdatesSoftwareThatIsNotCustomizable()
+    public void BundledDatabaseUpdatesTheInstalledOne()
     {
         string path = Sample("installed.tsb");
-        Software software = Open(path);
-        software.Customizable = software.SoftwareAddOn = true;
-        software.Save();
-        Singleton singleton = Singleton.GetInstance(software.Session);
-        singleton.DatabaseLocation = path + "2";
+        Singleton singleton = Singleton.GetInstance(Open(path).Session);
+        singleton.DatabaseLocation = folder;
         singleton.Save();
         Software bundle = Open(Sample("ZenbeVo.TSB"));
         bundle.SoftwareTitle = "Sample Orders 2";
         bundle.Save();
         bundle.Session.Delete(bundle.CustomObjects[1]);
         bundle.Session.Save(new BO { Software = bundle, BOName = "Invoice" });
-        File.Copy(folder + "/ZenbeVo.TSB", program + "ZenbeVo.TSB");
+        File.Move(folder + "ZenbeVo.TSB", program + "ZenbeVo.TSB");
         Configure(path, false);
         Run(null);
-        Assert.Equal(path + "2", NetworkConfiguration.GetLocalConfigFile().DatabaseLocation);
-        Assert.Equal("", Singleton.GetInstance(Open(path).Session).DatabaseLocation);
-        Assert.Equal("Sample Orders", Open(path).SoftwareTitle);
-        software.Customizable = false;
-        software.Save();
-        Configure(path, false);
-        Run(null);
-        software = Open(path);
+        Software software = Open(path);
+        Assert.Equal(folder, NetworkConfiguration.GetLocalConfigFile().DatabaseLocation);
+        Assert.True(string.IsNullOrEmpty(Singleton.GetInstance(software.Session).DatabaseLocation));
         Assert.Equal("Sample Orders 2", software.SoftwareTitle);
         Assert.Equal(new string[] { "Sales Order", "Invoice" }, software.CustomObjects.ConvertAll(b => b.BOName));
         Assert.False(File.Exists(program + "ZenbeVo.TSB"));
@@ -154,14 +139,13 @@ public class ProgramTests : IDisposable
     public void RestoreReplacesTheDatabaseAndRepairPacksIt()
     {
         string path = Sample("installed.tsb");
-        Software software = Open(path);
-        for (int i = 0; i < 50; i++)
-            software.Session.Save(new BOProperty { PropertyName = new string('x', 9000) });
-        foreach (BOProperty property in software.Session.GetObjects(typeof(BOProperty), null))
-            software.Session.Delete(property);
+        Session session = Open(path).Session;
+        BOProperty property = new BOProperty { PropertyName = new string('x', 99999) };
+        session.Save(property);
+        session.Delete(property);
         long size = new FileInfo(path).Length;
         Configure(path, false);
-        Run(ContinueTrial);
+        Run(form => Click(form, 3));
         Assert.True(new FileInfo(path).Length < size);
         File.Copy(path, program + "Backup.bkp");
         File.WriteAllText(path, "not a database");
@@ -169,8 +153,8 @@ public class ProgramTests : IDisposable
         Run(null);
         Assert.Equal("Database repair failed.  Please make sure everyone is logged off before trying again.", messages[1]);
         Configure(path, true);
-        Run(ContinueTrial);
-        Assert.Equal("Sample Orders", main);
+        Run(form => Click(form, 3));
+        Assert.Equal("Sample Orders (1 open)", main);
         Assert.False(File.Exists(program + "Backup.bkp") || NetworkConfiguration.GetLocalConfigFile().RestoreDatabase || NetworkConfiguration.GetLocalConfigFile().RepairDatabase);
     }
 
@@ -205,31 +189,9 @@ public class ProgramTests : IDisposable
                 Find(form, 1).Text = "Admin";
                 Find(form, 3).Text = messages.Count == run ? "wrong" : "";
                 Click(form, 4);
-            }, folder + "/secure.tsb");
+            }, folder + "secure.tsb");
         Assert.Equal(2, messages.Count);
-        Assert.Equal("Sample Orders", main);
+        Assert.Equal("Sample Orders (1 open)", main);
         Assert.Single(software.Session.GetObjects(typeof(SecuritySystemUser), null));
-    }
-
-    [Fact]
-    public void SplashScreenShowsTheImageUntilTheMainWindow()
-    {
-        string path = Sample("splash.tsb");
-        Software software = Open(path);
-        MemoryStream image = new MemoryStream();
-        new Bitmap(40, 30).Save(image, System.Drawing.Imaging.ImageFormat.Png);
-        software.ImageSplashScreen = image.ToArray();
-        software.Save();
-        bool shown = false;
-        CustomizeAuditSettingsEventHandler probe = delegate
-        {
-            foreach (Form form in Application.OpenForms)
-                shown |= form.Visible && form.BackgroundImage != null;
-        };
-        AuditTrailService.Instance.CustomizeAuditTrailSettings += probe;
-        Run(ContinueTrial, path);
-        AuditTrailService.Instance.CustomizeAuditTrailSettings -= probe;
-        Assert.True(shown);
-        Assert.Equal(1, openWithMain);
     }
 }

@@ -1,11 +1,13 @@
-// Stand-in for DevExpress XAF, its audit trail and its WinForms controls: plain windows over the object store.
+// Stand-in for DevExpress XAF, its security, its audit trail and its WinForms controls: plain windows over the object store.
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
+using DevExpress.Data.Filtering;
 using DevExpress.ExpressApp.Model;
 using DevExpress.ExpressApp.Security;
 using DevExpress.ExpressApp.Xpo;
 using DevExpress.Persistent.AuditTrail;
+using DevExpress.Persistent.BaseImpl;
 using DevExpress.Xpo;
 using DevExpress.Xpo.Metadata;
 using DevExpress.XtraEditors;
@@ -65,16 +67,11 @@ namespace DevExpress.ExpressApp
 
     public class ObjectSpaceProviderSimple
     {
-        IXpoDataStoreProvider dataStoreProvider;
+        public readonly IXpoDataStoreProvider DataStoreProvider;
 
         public ObjectSpaceProviderSimple(IXpoDataStoreProvider dataStoreProvider)
         {
-            this.dataStoreProvider = dataStoreProvider;
-        }
-
-        public ObjectSpace CreateObjectSpace()
-        {
-            return new ObjectSpace(new UnitOfWork(dataStoreProvider.CreateDataLayer()), XafTypesInfo.Instance);
+            DataStoreProvider = dataStoreProvider;
         }
     }
 
@@ -85,18 +82,17 @@ namespace DevExpress.ExpressApp
 
     public class XafApplication
     {
+        protected ObjectSpaceProviderSimple objectSpaceProvider;
         public event EventHandler SetupComplete;
-        public ModelNode Model { get; private set; }
+        public readonly ModelNode Model = new ModelNode();
         public SecuritySimple Security { get; set; }
         public ISplashScreen SplashScreen { get; set; }
-        public ObjectSpaceProviderSimple ObjectSpaceProvider { get; private set; }
 
         public void Setup(string applicationName, ObjectSpaceProviderSimple objectSpaceProvider)
         {
             if (SplashScreen != null)
                 SplashScreen.Start();
-            ObjectSpaceProvider = objectSpaceProvider;
-            Model = new ModelNode();
+            this.objectSpaceProvider = objectSpaceProvider;
             Model.SetAttribute("Title", applicationName);
             AuditTrailService.Instance.Customize(XafTypesInfo.Instance);
             if (SetupComplete != null)
@@ -122,7 +118,7 @@ namespace DevExpress.ExpressApp.Win
         {
             if (SplashScreen != null)
                 SplashScreen.Stop();
-            if (Security != null && !Security.Logon(ObjectSpaceProvider.CreateObjectSpace().Session))
+            if (Security != null && !Security.Logon(new Session(objectSpaceProvider.DataStoreProvider.CreateDataLayer())))
                 return;
             mainForm = FrameTemplateFactory.CreateMainForm();
             Application.Run(mainForm);
@@ -137,6 +133,64 @@ namespace DevExpress.ExpressApp.Win
         public void HandleException(Exception e)
         {
             XtraMessageBox.Show(e.Message, "Error");
+        }
+    }
+}
+
+namespace DevExpress.ExpressApp.Security
+{
+    public static class EditModelPermission
+    {
+        public static bool AlwaysGranted { get; set; }
+    }
+
+    public class SecuritySystemRole : BaseObject
+    {
+        public string Name { get; set; }
+    }
+
+    public class SecuritySystemUser : BaseObject
+    {
+        public string UserName { get; set; }
+        public string Password { get; set; }
+        public SecuritySystemRole Role { get; set; }
+    }
+
+    public class AuthenticationStandard
+    {
+        public virtual SecuritySystemUser Authenticate(Session session)
+        {
+            while (true)
+            {
+                XtraForm form = new XtraForm { Text = "Log On" };
+                TextBox userName = new TextBox();
+                TextBox password = new TextBox { PasswordChar = '*' };
+                FlowLayoutPanel panel = new FlowLayoutPanel { Dock = DockStyle.Fill };
+                panel.Controls.AddRange(new Control[] { new Label { Text = "User Name:" }, userName, new Label { Text = "Password:" }, password,
+                    new Button { Text = "Log On", DialogResult = DialogResult.OK }, new Button { Text = "Cancel", DialogResult = DialogResult.Cancel } });
+                form.Controls.Add(panel);
+                if (form.ShowDialog() != DialogResult.OK)
+                    return null;
+                SecuritySystemUser user = session.FindObject<SecuritySystemUser>(new CriteriaOperator("UserName", userName.Text));
+                if (user != null && user.Password == password.Text)
+                    return user;
+                XtraMessageBox.Show("The user name or password is wrong.", "Log On");
+            }
+        }
+    }
+
+    public class SecuritySimple
+    {
+        AuthenticationStandard authentication;
+
+        public SecuritySimple(AuthenticationStandard authentication)
+        {
+            this.authentication = authentication;
+        }
+
+        public bool Logon(Session session)
+        {
+            return authentication.Authenticate(session) != null;
         }
     }
 }
@@ -162,15 +216,14 @@ namespace DevExpress.Persistent.AuditTrail
     {
         public static readonly AuditTrailService Instance = new AuditTrailService();
         public event CustomizeAuditSettingsEventHandler CustomizeAuditTrailSettings;
-        public AuditTrailSettings Settings { get; private set; }
+        public readonly AuditTrailSettings Settings = new AuditTrailSettings();
 
         public void Customize(IEnumerable<Type> types)
         {
-            CustomizeAuditTrailSettingsEventArgs e = new CustomizeAuditTrailSettingsEventArgs();
-            e.AuditTrailSettings = Settings = new AuditTrailSettings();
+            Settings.Clear();
             Settings.AddRange(types);
             if (CustomizeAuditTrailSettings != null)
-                CustomizeAuditTrailSettings(this, e);
+                CustomizeAuditTrailSettings(this, new CustomizeAuditTrailSettingsEventArgs { AuditTrailSettings = Settings });
         }
     }
 }
@@ -179,7 +232,7 @@ namespace DevExpress.Persistent.BaseImpl
 {
     public class Address
     {
-        public static string FullAddressFormat { get; private set; }
+        public static string FullAddressFormat;
 
         public static void SetFullAddressFormat(string format, string sortFormat)
         {

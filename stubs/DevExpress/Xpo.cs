@@ -47,12 +47,13 @@ namespace DevExpress.Persistent.BaseImpl
 {
     public class BaseObject
     {
+        public DevExpress.Xpo.Session Session;
+
         public BaseObject()
         {
             Oid = Guid.NewGuid();
         }
 
-        public DevExpress.Xpo.Session Session { get; internal set; }
         public Guid Oid { get; set; }
 
         public void Save()
@@ -87,6 +88,7 @@ namespace DevExpress.Xpo
         Dictionary<Guid, BaseObject> objects = new Dictionary<Guid, BaseObject>();
         Dictionary<BaseObject, bool> changes = new Dictionary<BaseObject, bool>();
         HashSet<Type> updated = new HashSet<Type>();
+        IDataLayer dataLayer;
 
         public Session(XPDictionary dictionary)
         {
@@ -95,17 +97,16 @@ namespace DevExpress.Xpo
 
         public Session(IDataLayer dataLayer)
         {
-            DataLayer = dataLayer;
+            this.dataLayer = dataLayer;
             Dictionary = dataLayer.Dictionary;
         }
 
         public XPDictionary Dictionary { get; private set; }
-        public IDataLayer DataLayer { get; private set; }
 
         public IDbConnection Connection
         {
-            get { return DataLayer.Connection; }
-            set { DataLayer = XpoDefault.GetDataLayer(value, Dictionary, AutoCreateOption.SchemaOnly); }
+            get { return dataLayer.Connection; }
+            set { dataLayer = XpoDefault.GetDataLayer(value, Dictionary, AutoCreateOption.SchemaOnly); }
         }
 
         DataTable Execute(Type type, string sql, params object[] values)
@@ -149,7 +150,6 @@ namespace DevExpress.Xpo
                 {
                     BaseObject obj = (BaseObject)Activator.CreateInstance(type);
                     obj.Session = this;
-                    obj.Oid = oid;
                     objects[oid] = obj;
                     foreach (PropertyInfo property in Dictionary.GetProperties(type))
                         if (row[property.Name] != DBNull.Value)

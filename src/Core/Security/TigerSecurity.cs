@@ -6,18 +6,16 @@ namespace QuabeRa.Builder.Core.Security
 {
     public static class TigerSecurity
     {
-        const string Administrators = "Administrators";
-
         public static void CheckRoles(Session session)
         {
-            SecuritySystemRole role = session.FindObject<SecuritySystemRole>(new CriteriaOperator("Name", Administrators));
+            SecuritySystemRole role = session.FindObject<SecuritySystemRole>(new CriteriaOperator("Name", "Administrators"));
             if (role == null)
             {
-                role = new SecuritySystemRole { Name = Administrators };
+                role = new SecuritySystemRole { Name = "Administrators" };
                 session.Save(role);
             }
             if (session.FindObject<SecuritySystemUser>(new CriteriaOperator("Role", role)) == null)
-                session.Save(new SecuritySystemUser { UserName = "Admin", Role = role });
+                session.Save(new SecuritySystemUser { UserName = "Admin", Password = "", Role = role });
         }
 
         public static SecuritySimple GetSecurity()
@@ -30,11 +28,11 @@ namespace QuabeRa.Builder.Core.Security
             return new SecuritySimple(new AutoLogonAuthentication());
         }
 
-        class AutoLogonAuthentication : AuthenticationBase
+        class AutoLogonAuthentication : AuthenticationStandard
         {
             public override SecuritySystemUser Authenticate(Session session)
             {
-                return session.FindObject<SecuritySystemUser>(new CriteriaOperator("Role", session.FindObject<SecuritySystemRole>(new CriteriaOperator("Name", Administrators))));
+                return session.FindObject<SecuritySystemUser>(new CriteriaOperator("Role", session.FindObject<SecuritySystemRole>(new CriteriaOperator("Name", "Administrators"))));
             }
         }
     }
