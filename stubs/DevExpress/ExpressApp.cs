@@ -156,9 +156,9 @@ namespace DevExpress.ExpressApp.Security
         public SecuritySystemRole Role { get; set; }
     }
 
-    public class AuthenticationStandard
+    public class SecuritySimple
     {
-        public virtual SecuritySystemUser Authenticate(Session session)
+        public virtual bool Logon(Session session)
         {
             while (true)
             {
@@ -170,27 +170,12 @@ namespace DevExpress.ExpressApp.Security
                     new Button { Text = "Log On", DialogResult = DialogResult.OK }, new Button { Text = "Cancel", DialogResult = DialogResult.Cancel } });
                 form.Controls.Add(panel);
                 if (form.ShowDialog() != DialogResult.OK)
-                    return null;
+                    return false;
                 SecuritySystemUser user = session.FindObject<SecuritySystemUser>(new CriteriaOperator("UserName", userName.Text));
                 if (user != null && user.Password == password.Text)
-                    return user;
+                    return true;
                 XtraMessageBox.Show("The user name or password is wrong.", "Log On");
             }
-        }
-    }
-
-    public class SecuritySimple
-    {
-        AuthenticationStandard authentication;
-
-        public SecuritySimple(AuthenticationStandard authentication)
-        {
-            this.authentication = authentication;
-        }
-
-        public bool Logon(Session session)
-        {
-            return authentication.Authenticate(session) != null;
         }
     }
 }
@@ -260,12 +245,7 @@ namespace DevExpress.XtraEditors
 
     public static class XtraMessageBox
     {
-        public static DialogResult Show(string text)
-        {
-            return MessageBox.Show(text);
-        }
-
-        public static DialogResult Show(string text, string caption)
+        public static DialogResult Show(string text, string caption = "")
         {
             return MessageBox.Show(text, caption);
         }

@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Linq;
 using System.Reflection;
 using DevExpress.Data.Filtering;
 using DevExpress.Persistent.BaseImpl;
@@ -169,14 +170,12 @@ namespace DevExpress.Xpo
 
         public object GetObjectByKey(Type type, Guid oid)
         {
-            List<object> found = GetObjects(type, new CriteriaOperator("Oid", oid));
-            return found.Count > 0 ? found[0] : null;
+            return GetObjects(type, new CriteriaOperator("Oid", oid)).FirstOrDefault();
         }
 
         public T FindObject<T>(CriteriaOperator criteria)
         {
-            List<object> found = GetObjects(typeof(T), criteria);
-            return found.Count > 0 ? (T)found[0] : default(T);
+            return (T)GetObjects(typeof(T), criteria).FirstOrDefault();
         }
 
         public void Save(BaseObject obj)

@@ -20,19 +20,19 @@ namespace QuabeRa.Builder.Core.Security
 
         public static SecuritySimple GetSecurity()
         {
-            return new SecuritySimple(new AuthenticationStandard());
+            return new SecuritySimple();
         }
 
         public static SecuritySimple GetAutoLoginSecurity()
         {
-            return new SecuritySimple(new AutoLogonAuthentication());
+            return new AutoLoginSecurity();
         }
 
-        class AutoLogonAuthentication : AuthenticationStandard
+        class AutoLoginSecurity : SecuritySimple
         {
-            public override SecuritySystemUser Authenticate(Session session)
+            public override bool Logon(Session session)
             {
-                return session.FindObject<SecuritySystemUser>(new CriteriaOperator("Role", session.FindObject<SecuritySystemRole>(new CriteriaOperator("Name", "Administrators"))));
+                return session.FindObject<SecuritySystemUser>(new CriteriaOperator("Role", session.FindObject<SecuritySystemRole>(new CriteriaOperator("Name", "Administrators")))) != null;
             }
         }
     }
