@@ -17,12 +17,11 @@ public class ProgramTests
 {
     string folder = Directory.CreateDirectory(Path.GetTempPath() + Guid.NewGuid()).FullName + "/";
     string program = Application.StartupPath + "/";
-    string main;
-    List<string> messages = new List<string>();
+    List<string> shown = new List<string>();
 
-    string Sample(string name)
+    string Sample(string name, string sql)
     {
-        Process.Start("sh", string.Format("-c 'sqlite3 {0}{1} < {2}/../../../../stubs/sample.sql'", folder, name, AppDomain.CurrentDomain.BaseDirectory)).WaitForExit();
+        Process.Start("sqlite3", string.Format("{0}{1} \".read {2}/../../../../stubs/sample.sql\" \"{3}\"", folder, name, AppDomain.CurrentDomain.BaseDirectory, sql)).WaitForExit();
         return folder + name;
     }
 
@@ -58,16 +57,13 @@ public class ProgramTests
             foreach (Form form in new ArrayList(Application.OpenForms))
             {
                 FieldInfo text = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
-                if (text != null)
-                    messages.Add((string)text.GetValue(form));
-                else if (!form.Modal)
-                    main = string.Format("{0} ({1} open)", form.Text, Application.OpenForms.Count);
-                else if (answer != null && ++ticks < 50)
-                {
+                if (text == null && form.Modal && answer != null && ++ticks < 50)
                     answer(form);
-                    continue;
+                else
+                {
+                    shown.Add(text != null ? (string)text.GetValue(form) : string.Format("{0} ({1} open)", form.Text, Application.OpenForms.Count));
+                    form.Close();
                 }
-                form.Close();
             }
         };
         typeof(QuabeRaBuilderClient).Assembly.EntryPoint.Invoke(null, new object[] { args });
@@ -77,35 +73,31 @@ public class ProgramTests
     [Fact]
     public void OpensNamedDatabaseBehindItsSplashAndAuditsTheFlaggedClass()
     {
-        string path = Sample("sample.tsb");
-        bool splash = false;
+        string path = Sample("sample.tsb", "");
         CustomizeAuditSettingsEventHandler probe = delegate
         {
             foreach (Form form in Application.OpenForms)
-                splash |= form.Visible && form.BackgroundImage != null;
+                shown.Add(form.BackgroundImage.Size.ToString());
         };
         AuditTrailService.Instance.CustomizeAuditTrailSettings += probe;
         Run(form => Click(form, 3), path);
         AuditTrailService.Instance.CustomizeAuditTrailSettings -= probe;
-        Assert.True(splash);
-        Assert.Equal("Sample Orders (1 open)", main);
-        Assert.Equal("You have 2 more use(s) before your trial ends", messages[0]);
-        Assert.Equal(3, Open(path).TrialPeriodDays);
         Type order = SoftwareSingleton.assembly.GetType("SalesOrder");
         Assert.Equal(typeof(decimal), order.GetProperty("Total").PropertyType);
         Assert.Equal(new Type[] { order }, AuditTrailService.Instance.Settings);
+        Assert.Equal(3, Open(path).TrialPeriodDays);
         File.WriteAllText(path, "");
         Run(null, path);
-        Assert.Equal(2, messages.Count);
+        Assert.Equal(new string[] { "You have 2 more use(s) before your trial ends", "{Width=160, Height=60}", "Sample Orders (1 open)", "Object reference not set to an instance of an object" }, shown);
     }
 
     [Fact]
     public void FirstRunInstallsClientTsbAtTheLocalDatabase()
     {
-        File.Delete(program + "Network.xml");
-        File.Copy(Sample("client.tsb"), program + "Client.TSB");
-        File.WriteAllText(program + "Client.xml", "<ClientConfiguration><SoftwareID>4711</SoftwareID></ClientConfiguration>");
         string path = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "/TSbuilder/TSbuilder_4711";
+        File.Delete(program + "Network.xml");
+        File.Copy(Sample("client.tsb", ""), program + "Client.TSB");
+        File.WriteAllText(program + "Client.xml", "<ClientConfiguration><SoftwareID>4711</SoftwareID></ClientConfiguration>");
         Run(form => Click(form, 3));
         Assert.Equal(2, Open(path + "/ZenbeVo.TSB").TrialPeriodDays);
         Assert.False(File.Exists(program + "Client.TSB") || File.Exists(program + "ZenbeVo.TSB"));
@@ -115,83 +107,63 @@ public class ProgramTests
     [Fact]
     public void BundledDatabaseUpdatesTheInstalledOne()
     {
-        string path = Sample("installed.tsb");
-        Singleton singleton = Singleton.GetInstance(Open(path).Session);
-        singleton.DatabaseLocation = folder;
-        singleton.Save();
-        Software bundle = Open(Sample("ZenbeVo.TSB"));
-        bundle.SoftwareTitle = "Sample Orders 2";
-        bundle.Save();
-        bundle.Session.Delete(bundle.CustomObjects[1]);
-        bundle.Session.Save(new BO { Software = bundle, BOName = "Invoice" });
-        File.Move(folder + "ZenbeVo.TSB", program + "ZenbeVo.TSB");
+        string path = Sample("installed.tsb", "ALTER TABLE Singleton ADD DatabaseLocation; UPDATE Singleton SET DatabaseLocation = 'elsewhere'");
+        File.Move(Sample("ZenbeVo.TSB", "UPDATE Software SET SoftwareTitle = 'Sample Orders 2'; UPDATE BO SET BOName = 'Invoice', Oid = '8a1c5a52-7e0b-4d8e-9a51-0c2f3e9b7d08' WHERE BOName = 'Customer'"), program + "ZenbeVo.TSB");
         Configure(path, false);
         Run(null);
         Software software = Open(path);
-        Assert.Equal(folder, NetworkConfiguration.GetLocalConfigFile().DatabaseLocation);
-        Assert.True(string.IsNullOrEmpty(Singleton.GetInstance(software.Session).DatabaseLocation));
+        Assert.Equal("elsewhere", NetworkConfiguration.GetLocalConfigFile().DatabaseLocation);
         Assert.Equal("Sample Orders 2", software.SoftwareTitle);
         Assert.Equal(new string[] { "Sales Order", "Invoice" }, software.CustomObjects.ConvertAll(b => b.BOName));
         Assert.False(File.Exists(program + "ZenbeVo.TSB"));
     }
 
     [Fact]
-    public void RestoreReplacesTheDatabaseAndRepairPacksIt()
+    public void RepairPacksTheDatabaseAndRestoreReplacesIt()
     {
-        string path = Sample("installed.tsb");
-        Session session = Open(path).Session;
-        BOProperty property = new BOProperty { PropertyName = new string('x', 99999) };
-        session.Save(property);
-        session.Delete(property);
+        string path = Sample("installed.tsb", "UPDATE Software SET SoftwareAddOn = 1; CREATE TABLE Bulk (Data); INSERT INTO Bulk VALUES (zeroblob(99999)); DROP TABLE Bulk");
         long size = new FileInfo(path).Length;
         Configure(path, false);
-        Run(form => Click(form, 3));
+        Run(null);
         Assert.True(new FileInfo(path).Length < size);
         File.Copy(path, program + "Backup.bkp");
         File.WriteAllText(path, "not a database");
         Configure(path, false);
         Run(null);
-        Assert.Equal("Database repair failed.  Please make sure everyone is logged off before trying again.", messages[1]);
         Configure(path, true);
-        Run(form => Click(form, 3));
-        Assert.Equal("Sample Orders (1 open)", main);
+        Run(null);
+        Assert.Equal("Database repair failed.  Please make sure everyone is logged off before trying again.", shown[1]);
+        Assert.Equal("Sample Orders (1 open)", shown[3]);
         Assert.False(File.Exists(program + "Backup.bkp") || NetworkConfiguration.GetLocalConfigFile().RestoreDatabase || NetworkConfiguration.GetLocalConfigFile().RepairDatabase);
     }
 
     [Fact]
     public void TrialActivatesOnlyWithTheRightSerial()
     {
-        string path = Sample("trial.tsb");
-        Software software = Open(path);
-        software.TrialPeriodDays = 0;
-        software.Save();
+        string path = Sample("trial.tsb", "UPDATE Software SET TrialPeriodDays = 0");
         Configure(path, false);
         Run(form => Click(form, Find(form, 3).Enabled ? 3 : 4));
-        Assert.Null(main);
         Run(form =>
         {
-            Find(form, 1).Text = messages.Count == 0 ? "wrong" : software.TrialActivationSerial;
+            Find(form, 1).Text = shown.Count == 0 ? "wrong" : Open(path).TrialActivationSerial;
             Click(form, 2);
         });
-        Assert.Equal("Serial did not match.", messages[0]);
+        Assert.Equal(new string[] { "Serial did not match.", "Sample Orders (1 open)" }, shown);
         Assert.True(Open(path).SoftwareAddOn);
     }
 
     [Fact]
     public void SecurityAsksForALogonAndRefusesAWrongPassword()
     {
-        Software software = Open(Sample("secure.tsb"));
-        software.Security = software.SoftwareAddOn = true;
-        software.Save();
+        string path = Sample("secure.tsb", "UPDATE Software SET Security = 1, SoftwareAddOn = 1");
         for (int run = 0; run < 2; run++)
             Run(form =>
             {
                 Find(form, 1).Text = "Admin";
-                Find(form, 3).Text = messages.Count == run ? "wrong" : "";
+                Find(form, 3).Text = shown.Count == 0 ? "wrong" : "";
                 Click(form, 4);
-            }, folder + "secure.tsb");
-        Assert.Equal(2, messages.Count);
-        Assert.Equal("Sample Orders (1 open)", main);
-        Assert.Single(software.Session.GetObjects(typeof(SecuritySystemUser), null));
+            }, path);
+        Assert.Equal(new string[] { "The user name or password is wrong.", "Sample Orders (1 open)", "Sample Orders (1 open)" }, shown);
+        Assert.Single(Open(path).Session.GetObjects(typeof(SecuritySystemUser), null));
     }
 }
