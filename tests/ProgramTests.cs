@@ -5,10 +5,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
-using DevExpress.ExpressApp.Security;
 using DevExpress.Persistent.AuditTrail;
-using DevExpress.Xpo;
-using DevExpress.Xpo.Metadata;
 using QuabeRa.Builder.Client;
 using QuabeRa.Builder.Core.BusinessObjects;
 using Xunit;
@@ -19,18 +16,16 @@ public class ProgramTests
     string program = Application.StartupPath + "/";
     List<string> shown = new List<string>();
 
-    string Sample(string name, string sql)
+    static string Sqlite(string path, params string[] commands)
     {
-        Process.Start("sqlite3", string.Format("{0}{1} \".read {2}/../../../../stubs/sample.sql\" \"{3}\"", folder, name, AppDomain.CurrentDomain.BaseDirectory, sql)).WaitForExit();
-        return folder + name;
+        ProcessStartInfo start = new ProcessStartInfo("sqlite3", string.Format("{0} \"{1}\"", path, string.Join("\" \"", commands))) { RedirectStandardOutput = true, UseShellExecute = false };
+        return Process.Start(start).StandardOutput.ReadToEnd();
     }
 
-    static Software Open(string path)
+    string Sample(string name, string sql)
     {
-        QuabeRa.Providers.VistaDBProvider.Register();
-        Session session = new Session(new ReflectionDictionary());
-        session.Connection = QuabeRa.Builder.Core.Factory.Connection.GetVistaDBConnection(path);
-        return session.FindObject<Software>(null);
+        Sqlite(folder + name, ".read " + AppDomain.CurrentDomain.BaseDirectory + "/../../../../stubs/sample.sql", sql);
+        return folder + name;
     }
 
     static void Configure(string path, bool restore)
@@ -85,7 +80,7 @@ public class ProgramTests
         Type order = SoftwareSingleton.assembly.GetType("SalesOrder");
         Assert.Equal(typeof(decimal), order.GetProperty("Total").PropertyType);
         Assert.Equal(new Type[] { order }, AuditTrailService.Instance.Settings);
-        Assert.Equal(3, Open(path).TrialPeriodDays);
+        Assert.Equal("3\n", Sqlite(path, "SELECT TrialPeriodDays FROM Software"));
         File.WriteAllText(path, "");
         Run(null, path);
         Assert.Equal(new string[] { "You have 2 more use(s) before your trial ends", "{Width=160, Height=60}", "Sample Orders (1 open)", "Object reference not set to an instance of an object" }, shown);
@@ -99,7 +94,7 @@ public class ProgramTests
         File.Copy(Sample("client.tsb", ""), program + "Client.TSB");
         File.WriteAllText(program + "Client.xml", "<ClientConfiguration><SoftwareID>4711</SoftwareID></ClientConfiguration>");
         Run(form => Click(form, 3));
-        Assert.Equal(2, Open(path + "/ZenbeVo.TSB").TrialPeriodDays);
+        Assert.Equal("2\n", Sqlite(path + "/ZenbeVo.TSB", "SELECT TrialPeriodDays FROM Software"));
         Assert.False(File.Exists(program + "Client.TSB") || File.Exists(program + "ZenbeVo.TSB"));
         Directory.Delete(path, true);
     }
@@ -111,10 +106,8 @@ public class ProgramTests
         File.Move(Sample("ZenbeVo.TSB", "UPDATE Software SET SoftwareTitle = 'Sample Orders 2'; UPDATE BO SET BOName = 'Invoice', Oid = '8a1c5a52-7e0b-4d8e-9a51-0c2f3e9b7d08' WHERE BOName = 'Customer'"), program + "ZenbeVo.TSB");
         Configure(path, false);
         Run(null);
-        Software software = Open(path);
         Assert.Equal("elsewhere", NetworkConfiguration.GetLocalConfigFile().DatabaseLocation);
-        Assert.Equal("Sample Orders 2", software.SoftwareTitle);
-        Assert.Equal(new string[] { "Sales Order", "Invoice" }, software.CustomObjects.ConvertAll(b => b.BOName));
+        Assert.Equal("Sample Orders 2\nInvoice\nSales Order\n", Sqlite(path, "SELECT SoftwareTitle FROM Software", "SELECT BOName FROM BO ORDER BY BOName"));
         Assert.False(File.Exists(program + "ZenbeVo.TSB"));
     }
 
@@ -145,11 +138,11 @@ public class ProgramTests
         Run(form => Click(form, Find(form, 3).Enabled ? 3 : 4));
         Run(form =>
         {
-            Find(form, 1).Text = shown.Count == 0 ? "wrong" : Open(path).TrialActivationSerial;
+            Find(form, 1).Text = shown.Count == 0 ? "wrong" : Sqlite(path, "SELECT TrialActivationSerial FROM Software").Trim();
             Click(form, 2);
         });
         Assert.Equal(new string[] { "Serial did not match.", "Sample Orders (1 open)" }, shown);
-        Assert.True(Open(path).SoftwareAddOn);
+        Assert.Equal("1\n", Sqlite(path, "SELECT SoftwareAddOn FROM Software"));
     }
 
     [Fact]
@@ -164,6 +157,6 @@ public class ProgramTests
                 Click(form, 4);
             }, path);
         Assert.Equal(new string[] { "The user name or password is wrong.", "Sample Orders (1 open)", "Sample Orders (1 open)" }, shown);
-        Assert.Single(Open(path).Session.GetObjects(typeof(SecuritySystemUser), null));
+        Assert.Equal("1\n", Sqlite(path, "SELECT COUNT(*) FROM SecuritySystemUser"));
     }
 }
