@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Windows.Forms;
 using System.Xml.Serialization;
@@ -6,29 +7,24 @@ namespace QuabeRa.Builder.Client
 {
     public class ClientConfiguration
     {
-        public int SoftwareID { get; set; }
+        public int SoftwareID;
 
         public static ClientConfiguration GetLocalConfigFile()
         {
-            return ConfigurationFile.Load<ClientConfiguration>("Client.xml");
+            return (ClientConfiguration)NetworkConfiguration.Load(typeof(ClientConfiguration), "Client.xml");
         }
     }
 
     public class NetworkConfiguration
     {
-        public NetworkConfiguration()
-        {
-            LocalDatabase = true;
-        }
-
-        public bool LocalDatabase { get; set; }
-        public string DatabaseLocation { get; set; }
-        public bool RestoreDatabase { get; set; }
-        public bool RepairDatabase { get; set; }
+        public bool LocalDatabase = true;
+        public string DatabaseLocation;
+        public bool RestoreDatabase;
+        public bool RepairDatabase;
 
         public static NetworkConfiguration GetLocalConfigFile()
         {
-            return ConfigurationFile.Load<NetworkConfiguration>("Network.xml");
+            return (NetworkConfiguration)Load(typeof(NetworkConfiguration), "Network.xml");
         }
 
         public static void SaveLocalConfigFile(NetworkConfiguration network)
@@ -36,17 +32,14 @@ namespace QuabeRa.Builder.Client
             using (FileStream stream = File.Create(Path.Combine(Application.StartupPath, "Network.xml")))
                 new XmlSerializer(typeof(NetworkConfiguration)).Serialize(stream, network);
         }
-    }
 
-    static class ConfigurationFile
-    {
-        public static T Load<T>(string name) where T : new()
+        internal static object Load(Type type, string name)
         {
             string path = Path.Combine(Application.StartupPath, name);
             if (!File.Exists(path))
-                return new T();
+                return Activator.CreateInstance(type);
             using (FileStream stream = File.OpenRead(path))
-                return (T)new XmlSerializer(typeof(T)).Deserialize(stream);
+                return new XmlSerializer(type).Deserialize(stream);
         }
     }
 }

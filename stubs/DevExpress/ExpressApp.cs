@@ -38,12 +38,6 @@ namespace DevExpress.ExpressApp.Xpo
 
 namespace DevExpress.ExpressApp
 {
-    public interface ISplashScreen
-    {
-        void Start();
-        void Stop();
-    }
-
     public class XafTypesInfo : List<Type>
     {
         public static readonly XafTypesInfo Instance = new XafTypesInfo();
@@ -86,12 +80,15 @@ namespace DevExpress.ExpressApp
         public event EventHandler SetupComplete;
         public readonly ModelNode Model = new ModelNode();
         public SecuritySimple Security { get; set; }
-        public ISplashScreen SplashScreen { get; set; }
+        public Form SplashScreen { get; set; }
 
         public void Setup(string applicationName, ObjectSpaceProviderSimple objectSpaceProvider)
         {
             if (SplashScreen != null)
-                SplashScreen.Start();
+            {
+                SplashScreen.Show();
+                SplashScreen.Refresh();
+            }
             this.objectSpaceProvider = objectSpaceProvider;
             Model.SetAttribute("Title", applicationName);
             AuditTrailService.Instance.Customize(XafTypesInfo.Instance);
@@ -117,7 +114,7 @@ namespace DevExpress.ExpressApp.Win
         public void Start()
         {
             if (SplashScreen != null)
-                SplashScreen.Stop();
+                SplashScreen.Close();
             if (Security != null && !Security.Logon(new Session(objectSpaceProvider.DataStoreProvider.CreateDataLayer())))
                 return;
             mainForm = FrameTemplateFactory.CreateMainForm();

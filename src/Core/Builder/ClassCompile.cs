@@ -20,7 +20,7 @@ namespace QuabeRa.Builder.Core.Builder
                     code.AppendFormat("    public {0} {1} {{ get; set; }}\n", property.PropertyType, property.PropertyName.Replace(" ", ""));
                 code.Append("}\n");
             }
-            CompilerParameters parameters = new CompilerParameters(new string[] { "System.dll", typeof(XafTypesInfo).Assembly.Location, typeof(ClassCompile).Assembly.Location });
+            CompilerParameters parameters = new CompilerParameters(new string[] { typeof(XafTypesInfo).Assembly.Location });
             parameters.GenerateInMemory = true;
             CompilerResults results = new CSharpCodeProvider().CompileAssemblyFromSource(parameters, code.ToString());
             if (results.Errors.HasErrors)

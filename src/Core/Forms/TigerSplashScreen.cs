@@ -1,30 +1,18 @@
 using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
-using DevExpress.ExpressApp;
 using DevExpress.XtraEditors;
 
 namespace QuabeRa.Builder.Core.Forms
 {
-    public class TigerSplashScreen : ISplashScreen
+    public class TigerSplashScreen : XtraForm
     {
-        XtraForm form = new XtraForm { FormBorderStyle = FormBorderStyle.None, StartPosition = FormStartPosition.CenterScreen };
-
         public TigerSplashScreen(byte[] image)
         {
-            form.BackgroundImage = Image.FromStream(new MemoryStream(image));
-            form.ClientSize = form.BackgroundImage.Size;
-        }
-
-        public void Start()
-        {
-            form.Show();
-            Application.DoEvents();
-        }
-
-        public void Stop()
-        {
-            form.Close();
+            FormBorderStyle = FormBorderStyle.None;
+            StartPosition = FormStartPosition.CenterScreen;
+            BackgroundImage = Image.FromStream(new MemoryStream(image));
+            ClientSize = BackgroundImage.Size;
         }
     }
 }
