@@ -7,7 +7,6 @@ using System.Reflection;
 using System.Windows.Forms;
 using DevExpress.Persistent.AuditTrail;
 using QuabeRa.Builder.Client;
-using QuabeRa.Builder.Core.BusinessObjects;
 using Xunit;
 
 public class ProgramTests
@@ -77,12 +76,10 @@ public class ProgramTests
         AuditTrailService.Instance.CustomizeAuditTrailSettings += probe;
         Run(form => Click(form, 3), path);
         AuditTrailService.Instance.CustomizeAuditTrailSettings -= probe;
-        Type order = SoftwareSingleton.assembly.GetType("SalesOrder");
-        Assert.Equal(typeof(decimal), order.GetProperty("Total").PropertyType);
-        Assert.Equal(new Type[] { order }, AuditTrailService.Instance.Settings);
+        Type order = Assert.Single(AuditTrailService.Instance.Settings);
+        Assert.Equal("SalesOrder Decimal", order.Name + " " + order.GetProperty("Total").PropertyType.Name);
         Assert.Equal("3\n", Sqlite(path, "SELECT TrialPeriodDays FROM Software"));
-        File.WriteAllText(path, "");
-        Run(null, path);
+        Run(null, Sample("empty.tsb", "DELETE FROM Software"));
         Assert.Equal(new string[] { "You have 2 more use(s) before your trial ends", "{Width=160, Height=60}", "Sample Orders (1 open)", "Object reference not set to an instance of an object" }, shown);
     }
 
@@ -91,7 +88,7 @@ public class ProgramTests
     {
         string path = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "/TSbuilder/TSbuilder_4711";
         File.Delete(program + "Network.xml");
-        File.Copy(Sample("client.tsb", ""), program + "Client.TSB");
+        File.Move(Sample("Client.TSB", ""), program + "Client.TSB");
         File.WriteAllText(program + "Client.xml", "<ClientConfiguration><SoftwareID>4711</SoftwareID></ClientConfiguration>");
         Run(form => Click(form, 3));
         Assert.Equal("2\n", Sqlite(path + "/ZenbeVo.TSB", "SELECT TrialPeriodDays FROM Software"));
