@@ -86,7 +86,6 @@ namespace DevExpress.Xpo
 
     public class Session : IDisposable
     {
-        Dictionary<Guid, BaseObject> objects = new Dictionary<Guid, BaseObject>();
         Dictionary<BaseObject, bool> changes = new Dictionary<BaseObject, bool>();
         HashSet<Type> updated = new HashSet<Type>();
         IDataLayer dataLayer;
@@ -146,17 +145,12 @@ namespace DevExpress.Xpo
             DataTable table = criteria == null ? Execute(type, "SELECT * FROM [{0}]") : Execute(type, "SELECT * FROM [{0}] WHERE [" + criteria.PropertyName + "] = ?", criteria.Value);
             foreach (DataRow row in table.Rows)
             {
-                Guid oid = new Guid(row["Oid"].ToString());
-                if (!objects.ContainsKey(oid))
-                {
-                    BaseObject obj = (BaseObject)Activator.CreateInstance(type);
-                    obj.Session = this;
-                    objects[oid] = obj;
-                    foreach (PropertyInfo property in Dictionary.GetProperties(type))
-                        if (row[property.Name] != DBNull.Value)
-                            property.SetValue(obj, FromStore(row[property.Name], property.PropertyType), null);
-                }
-                result.Add(objects[oid]);
+                BaseObject obj = (BaseObject)Activator.CreateInstance(type);
+                obj.Session = this;
+                foreach (PropertyInfo property in Dictionary.GetProperties(type))
+                    if (row[property.Name] != DBNull.Value)
+                        property.SetValue(obj, FromStore(row[property.Name], property.PropertyType), null);
+                result.Add(obj);
             }
             return result;
         }
@@ -181,14 +175,12 @@ namespace DevExpress.Xpo
         public void Save(BaseObject obj)
         {
             obj.Session = this;
-            objects[obj.Oid] = obj;
             changes[obj] = true;
             Flush();
         }
 
         public void Delete(BaseObject obj)
         {
-            objects.Remove(obj.Oid);
             changes[obj] = false;
             Flush();
         }

@@ -17,12 +17,7 @@ namespace QuabeRa.Builder.Core.Builder
 
         public static BaseObject Update(Session source, BaseObject obj, Session target)
         {
-            BaseObject copy = (BaseObject)target.GetObjectByKey(obj.GetType(), obj.Oid);
-            if (copy == null)
-            {
-                copy = (BaseObject)Activator.CreateInstance(obj.GetType());
-                copy.Oid = obj.Oid;
-            }
+            BaseObject copy = (BaseObject)(target.GetObjectByKey(obj.GetType(), obj.Oid) ?? Activator.CreateInstance(obj.GetType()));
             foreach (PropertyInfo property in target.Dictionary.GetProperties(obj.GetType()))
             {
                 object value = property.GetValue(obj, null);

@@ -11,9 +11,9 @@ namespace QuabeRa.Builder.Core.BusinessObjects
         public enum SoftwareNameType { Main }
 
         public static Assembly assembly;
-        public static SoftwareNameType SoftwareName { get; set; }
-        public static bool CustomizeLayout { get; set; }
-        public static Software Software { get; set; }
+        public static SoftwareNameType SoftwareName;
+        public static bool CustomizeLayout;
+        public static Software Software;
 
         public static void LoadSoftware(Session session)
         {
@@ -23,8 +23,8 @@ namespace QuabeRa.Builder.Core.BusinessObjects
 
     public static class TSBSingleton
     {
-        public static string Database { get; set; }
-        public static Singleton TSB { get; set; }
+        public static string Database;
+        public static Singleton TSB;
 
         public static void LoadInstance(Session session)
         {
