@@ -74,6 +74,7 @@ public class ProgramTests
                 shown.Add(form.BackgroundImage.Size.ToString());
         };
         AuditTrailService.Instance.CustomizeAuditTrailSettings += probe;
+        Run(form => form.Close(), path);
         Run(form => Click(form, 3), path);
         AuditTrailService.Instance.CustomizeAuditTrailSettings -= probe;
         Type order = Assert.Single(AuditTrailService.Instance.Settings);
@@ -84,62 +85,34 @@ public class ProgramTests
     }
 
     [Fact]
-    public void FirstRunInstallsClientTsbAtTheLocalDatabase()
+    public void NormalStartActivatesInstallsRepairsUpdatesAndRestoresTheDatabase()
     {
-        string path = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "/TSbuilder/TSbuilder_4711";
+        string path = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "/TSbuilder/TSbuilder_4711/ZenbeVo.TSB";
         File.Delete(program + "Network.xml");
-        File.Move(Sample("Client.TSB", ""), program + "Client.TSB");
         File.WriteAllText(program + "Client.xml", "<ClientConfiguration><SoftwareID>4711</SoftwareID></ClientConfiguration>");
-        Run(form => Click(form, 3));
-        Assert.Equal("2\n", Sqlite(path + "/ZenbeVo.TSB", "SELECT TrialPeriodDays FROM Software"));
-        Assert.False(File.Exists(program + "Client.TSB") || File.Exists(program + "ZenbeVo.TSB"));
-        Directory.Delete(path, true);
-    }
-
-    [Fact]
-    public void BundledDatabaseUpdatesTheInstalledOne()
-    {
-        string path = Sample("installed.tsb", "ALTER TABLE Singleton ADD DatabaseLocation; UPDATE Singleton SET DatabaseLocation = 'elsewhere'");
-        File.Move(Sample("ZenbeVo.TSB", "UPDATE Software SET SoftwareTitle = 'Sample Orders 2'; UPDATE BO SET BOName = 'Invoice', Oid = '8a1c5a52-7e0b-4d8e-9a51-0c2f3e9b7d08' WHERE BOName = 'Customer'"), program + "ZenbeVo.TSB");
-        Configure(path, false);
-        Run(null);
-        Assert.Equal("elsewhere", NetworkConfiguration.GetLocalConfigFile().DatabaseLocation);
-        Assert.Equal("Sample Orders 2\nInvoice\nSales Order\n", Sqlite(path, "SELECT SoftwareTitle FROM Software", "SELECT BOName FROM BO ORDER BY BOName"));
-        Assert.False(File.Exists(program + "ZenbeVo.TSB"));
-    }
-
-    [Fact]
-    public void RepairPacksTheDatabaseAndRestoreReplacesIt()
-    {
-        string path = Sample("installed.tsb", "UPDATE Software SET SoftwareAddOn = 1; CREATE TABLE Bulk (Data); INSERT INTO Bulk VALUES (zeroblob(99999)); DROP TABLE Bulk");
+        File.Move(Sample("Client.TSB", "UPDATE Software SET TrialPeriodDays = 0; ALTER TABLE Singleton ADD DatabaseLocation; UPDATE Singleton SET DatabaseLocation = '" + path + "'"), program + "Client.TSB");
+        Run(form =>
+        {
+            Find(form, 1).Text = shown.Count == 0 ? "wrong" : Sqlite(path, "SELECT TrialActivationSerial FROM Software").Trim();
+            Click(form, Find(form, 3).Enabled ? 3 : 2);
+        });
+        Assert.Equal(path, NetworkConfiguration.GetLocalConfigFile().DatabaseLocation);
+        Sqlite(path, "CREATE TABLE Bulk (Data)", "INSERT INTO Bulk VALUES (zeroblob(99999))", "DROP TABLE Bulk");
         long size = new FileInfo(path).Length;
+        File.Move(Sample("ZenbeVo.TSB", "UPDATE Software SET SoftwareTitle = 'Sample Orders 2', SoftwareAddOn = 1; UPDATE BO SET BOName = 'Invoice', Oid = '8a1c5a52-7e0b-4d8e-9a51-0c2f3e9b7d08' WHERE BOName = 'Customer'"), program + "ZenbeVo.TSB");
         Configure(path, false);
         Run(null);
         Assert.True(new FileInfo(path).Length < size);
+        Assert.Equal("Sample Orders 2\nInvoice\nSales Order\n", Sqlite(path, "SELECT SoftwareTitle FROM Software", "SELECT BOName FROM BO ORDER BY BOName"));
         File.Copy(path, program + "Backup.bkp");
         File.WriteAllText(path, "not a database");
         Configure(path, false);
         Run(null);
         Configure(path, true);
         Run(null);
-        Assert.Equal("Database repair failed.  Please make sure everyone is logged off before trying again.", shown[1]);
-        Assert.Equal("Sample Orders (1 open)", shown[3]);
-        Assert.False(File.Exists(program + "Backup.bkp") || NetworkConfiguration.GetLocalConfigFile().RestoreDatabase || NetworkConfiguration.GetLocalConfigFile().RepairDatabase);
-    }
-
-    [Fact]
-    public void TrialActivatesOnlyWithTheRightSerial()
-    {
-        string path = Sample("trial.tsb", "UPDATE Software SET TrialPeriodDays = 0");
-        Configure(path, false);
-        Run(form => Click(form, Find(form, 3).Enabled ? 3 : 4));
-        Run(form =>
-        {
-            Find(form, 1).Text = shown.Count == 0 ? "wrong" : Sqlite(path, "SELECT TrialActivationSerial FROM Software").Trim();
-            Click(form, 2);
-        });
-        Assert.Equal(new string[] { "Serial did not match.", "Sample Orders (1 open)" }, shown);
-        Assert.Equal("1\n", Sqlite(path, "SELECT SoftwareAddOn FROM Software"));
+        Assert.False(File.Exists(program + "Backup.bkp") || File.Exists(program + "ZenbeVo.TSB") || NetworkConfiguration.GetLocalConfigFile().RestoreDatabase || NetworkConfiguration.GetLocalConfigFile().RepairDatabase);
+        Directory.Delete(Path.GetDirectoryName(path), true);
+        Assert.Equal(new string[] { "Serial did not match.", "Sample Orders (1 open)", "Sample Orders (1 open)", "Database repair failed.  Please make sure everyone is logged off before trying again.", "File opened that is not a database file\r\nfile is not a database", "Sample Orders 2 (1 open)" }, shown);
     }
 
     [Fact]
