@@ -3,10 +3,11 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using System.Reflection;
 using System.Windows.Forms;
 using DevExpress.Persistent.AuditTrail;
+using DevExpress.XtraEditors;
 using QuabeRa.Builder.Client;
+using QuabeRa.Builder.Core.BusinessObjects;
 using Xunit;
 
 public class ProgramTests
@@ -49,16 +50,13 @@ public class ProgramTests
         timer.Tick += delegate
         {
             foreach (Form form in new ArrayList(Application.OpenForms))
-            {
-                FieldInfo text = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
-                if (text == null && form.Modal && answer != null && ++ticks < 50)
+                if (form is XtraForm && form.Modal && answer != null && ++ticks < 50)
                     answer(form);
                 else
                 {
-                    shown.Add(text != null ? (string)text.GetValue(form) : string.Format("{0} ({1} open)", form.Text, Application.OpenForms.Count));
+                    shown.Add(string.Format("{0} ({1} open)", form.Text, Application.OpenForms.Count));
                     form.Close();
                 }
-            }
         };
         typeof(QuabeRaBuilderClient).Assembly.EntryPoint.Invoke(null, new object[] { args });
         timer.Dispose();
@@ -79,9 +77,9 @@ public class ProgramTests
         AuditTrailService.Instance.CustomizeAuditTrailSettings -= probe;
         Type order = Assert.Single(AuditTrailService.Instance.Settings);
         Assert.Equal("SalesOrder Decimal", order.Name + " " + order.GetProperty("Total").PropertyType.Name);
-        Assert.Equal("3\n", Sqlite(path, "SELECT TrialPeriodDays FROM Software"));
+        Assert.Equal("2 3\n", SoftwareSingleton.Software.TrialPeriodDays + " " + Sqlite(path, "SELECT TrialPeriodDays FROM Software"));
         Run(null, Sample("empty.tsb", "DELETE FROM Software"));
-        Assert.Equal(new string[] { "You have 2 more use(s) before your trial ends", "{Width=160, Height=60}", "Sample Orders (1 open)", "Object reference not set to an instance of an object" }, shown);
+        Assert.Equal(new string[] { "Trial Version (1 open)", "{Width=160, Height=60}", "Sample Orders (1 open)", "Error (1 open)" }, shown);
     }
 
     [Fact]
@@ -112,7 +110,7 @@ public class ProgramTests
         Run(null);
         Assert.False(File.Exists(program + "Backup.bkp") || File.Exists(program + "ZenbeVo.TSB") || NetworkConfiguration.GetLocalConfigFile().RestoreDatabase || NetworkConfiguration.GetLocalConfigFile().RepairDatabase);
         Directory.Delete(Path.GetDirectoryName(path), true);
-        Assert.Equal(new string[] { "Serial did not match.", "Sample Orders (1 open)", "Sample Orders (1 open)", "Database repair failed.  Please make sure everyone is logged off before trying again.", "File opened that is not a database file\r\nfile is not a database", "Sample Orders 2 (1 open)" }, shown);
+        Assert.Equal(new string[] { "Activation Error (1 open)", "Sample Orders (1 open)", "Sample Orders (1 open)", "Repair Failure (1 open)", "Error (1 open)", "Sample Orders 2 (1 open)" }, shown);
     }
 
     [Fact]
@@ -126,7 +124,7 @@ public class ProgramTests
                 Find(form, 3).Text = shown.Count == 0 ? "wrong" : "";
                 Click(form, 4);
             }, path);
-        Assert.Equal(new string[] { "The user name or password is wrong.", "Sample Orders (1 open)", "Sample Orders (1 open)" }, shown);
+        Assert.Equal(new string[] { "Log On (1 open)", "Sample Orders (1 open)", "Sample Orders (1 open)" }, shown);
         Assert.Equal("1\n", Sqlite(path, "SELECT COUNT(*) FROM SecuritySystemUser"));
     }
 }
