@@ -8,6 +8,5 @@ CREATE TABLE BO (Oid, Software, BOName, AuditTrail);
 INSERT INTO BO VALUES ('8a1c5a52-7e0b-4d8e-9a51-0c2f3e9b7d03', '8a1c5a52-7e0b-4d8e-9a51-0c2f3e9b7d01', 'Sales Order', 1),
     ('8a1c5a52-7e0b-4d8e-9a51-0c2f3e9b7d04', '8a1c5a52-7e0b-4d8e-9a51-0c2f3e9b7d01', 'Customer', 0);
 CREATE TABLE BOProperty (Oid, BO, PropertyName, PropertyType);
-INSERT INTO BOProperty VALUES ('8a1c5a52-7e0b-4d8e-9a51-0c2f3e9b7d05', '8a1c5a52-7e0b-4d8e-9a51-0c2f3e9b7d03', 'Order Date', 'DateTime'),
-    ('8a1c5a52-7e0b-4d8e-9a51-0c2f3e9b7d06', '8a1c5a52-7e0b-4d8e-9a51-0c2f3e9b7d03', 'Total', 'decimal'),
+INSERT INTO BOProperty VALUES ('8a1c5a52-7e0b-4d8e-9a51-0c2f3e9b7d06', '8a1c5a52-7e0b-4d8e-9a51-0c2f3e9b7d03', 'Total', 'decimal'),
     ('8a1c5a52-7e0b-4d8e-9a51-0c2f3e9b7d07', '8a1c5a52-7e0b-4d8e-9a51-0c2f3e9b7d04', 'Name', 'string');

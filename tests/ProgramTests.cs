@@ -22,10 +22,10 @@ public class ProgramTests
         return Process.Start(start).StandardOutput.ReadToEnd();
     }
 
-    string Sample(string name, string sql)
+    static string Sample(string path, string sql)
     {
-        Sqlite(folder + name, ".read " + AppDomain.CurrentDomain.BaseDirectory + "/../../../../stubs/sample.sql", sql);
-        return folder + name;
+        Sqlite(path, ".read " + AppDomain.CurrentDomain.BaseDirectory + "/../../../../stubs/sample.sql", sql);
+        return path;
     }
 
     static void Configure(string path, bool restore)
@@ -65,7 +65,7 @@ public class ProgramTests
     [Fact]
     public void OpensNamedDatabaseBehindItsSplashAndAuditsTheFlaggedClass()
     {
-        string path = Sample("sample.tsb", "");
+        string path = Sample(folder + "sample.tsb", "");
         CustomizeAuditSettingsEventHandler probe = delegate
         {
             foreach (Form form in Application.OpenForms)
@@ -78,7 +78,7 @@ public class ProgramTests
         Type order = Assert.Single(AuditTrailService.Instance.Settings);
         Assert.Equal("SalesOrder Decimal", order.Name + " " + order.GetProperty("Total").PropertyType.Name);
         Assert.Equal("2 3\n", SoftwareSingleton.Software.TrialPeriodDays + " " + Sqlite(path, "SELECT TrialPeriodDays FROM Software"));
-        Run(null, Sample("empty.tsb", "DELETE FROM Software"));
+        Run(null, Sample(folder + "empty.tsb", "DELETE FROM Software"));
         Assert.Equal(new string[] { "Trial Version (1 open)", "{Width=160, Height=60}", "Sample Orders (1 open)", "Error (1 open)" }, shown);
     }
 
@@ -88,19 +88,17 @@ public class ProgramTests
         string path = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "/TSbuilder/TSbuilder_4711/ZenbeVo.TSB";
         File.Delete(program + "Network.xml");
         File.WriteAllText(program + "Client.xml", "<ClientConfiguration><SoftwareID>4711</SoftwareID></ClientConfiguration>");
-        File.Move(Sample("Client.TSB", "UPDATE Software SET TrialPeriodDays = 0; ALTER TABLE Singleton ADD DatabaseLocation; UPDATE Singleton SET DatabaseLocation = '" + path + "'"), program + "Client.TSB");
+        Sample(program + "Client.TSB", "UPDATE Software SET TrialPeriodDays = 0; ALTER TABLE Singleton ADD DatabaseLocation; UPDATE Singleton SET DatabaseLocation = '" + path + "'; CREATE TABLE Bulk (Data); INSERT INTO Bulk VALUES (zeroblob(999999)); DROP TABLE Bulk");
         Run(form =>
         {
             Find(form, 1).Text = shown.Count == 0 ? "wrong" : Sqlite(path, "SELECT TrialActivationSerial FROM Software").Trim();
             Click(form, Find(form, 3).Enabled ? 3 : 2);
         });
         Assert.Equal(path, NetworkConfiguration.GetLocalConfigFile().DatabaseLocation);
-        Sqlite(path, "CREATE TABLE Bulk (Data)", "INSERT INTO Bulk VALUES (zeroblob(99999))", "DROP TABLE Bulk");
-        long size = new FileInfo(path).Length;
-        File.Move(Sample("ZenbeVo.TSB", "UPDATE Software SET SoftwareTitle = 'Sample Orders 2', SoftwareAddOn = 1; UPDATE BO SET BOName = 'Invoice', Oid = '8a1c5a52-7e0b-4d8e-9a51-0c2f3e9b7d08' WHERE BOName = 'Customer'"), program + "ZenbeVo.TSB");
+        Sample(program + "ZenbeVo.TSB", "UPDATE Software SET SoftwareTitle = 'Sample Orders 2', SoftwareAddOn = 1; UPDATE BO SET BOName = 'Invoice', Oid = '8a1c5a52-7e0b-4d8e-9a51-0c2f3e9b7d08' WHERE BOName = 'Customer'");
         Configure(path, false);
         Run(null);
-        Assert.True(new FileInfo(path).Length < size);
+        Assert.True(new FileInfo(path).Length < 999999);
         Assert.Equal("Sample Orders 2\nInvoice\nSales Order\n", Sqlite(path, "SELECT SoftwareTitle FROM Software", "SELECT BOName FROM BO ORDER BY BOName"));
         File.Copy(path, program + "Backup.bkp");
         File.WriteAllText(path, "not a database");
@@ -108,7 +106,8 @@ public class ProgramTests
         Run(null);
         Configure(path, true);
         Run(null);
-        Assert.False(File.Exists(program + "Backup.bkp") || File.Exists(program + "ZenbeVo.TSB") || NetworkConfiguration.GetLocalConfigFile().RestoreDatabase || NetworkConfiguration.GetLocalConfigFile().RepairDatabase);
+        Assert.False(File.Exists(program + "Backup.bkp") || File.Exists(program + "ZenbeVo.TSB"));
+        Assert.DoesNotContain("true", File.ReadAllText(program + "Network.xml"));
         Directory.Delete(Path.GetDirectoryName(path), true);
         Assert.Equal(new string[] { "Activation Error (1 open)", "Sample Orders (1 open)", "Sample Orders (1 open)", "Repair Failure (1 open)", "Error (1 open)", "Sample Orders 2 (1 open)" }, shown);
     }
@@ -116,7 +115,7 @@ public class ProgramTests
     [Fact]
     public void SecurityAsksForALogonAndRefusesAWrongPassword()
     {
-        string path = Sample("secure.tsb", "UPDATE Software SET Security = 1, SoftwareAddOn = 1");
+        string path = Sample(folder + "secure.tsb", "UPDATE Software SET Security = 1, SoftwareAddOn = 1");
         for (int run = 0; run < 2; run++)
             Run(form =>
             {
