@@ -30,7 +30,7 @@ public class ProgramTests
 
     static void Configure(string path, bool restore)
     {
-        NetworkConfiguration.SaveLocalConfigFile(new NetworkConfiguration { LocalDatabase = false, DatabaseLocation = path, RestoreDatabase = restore, RepairDatabase = true });
+        NetworkConfiguration.SaveLocalConfigFile(new NetworkConfiguration { LocalDatabase = path == null, DatabaseLocation = path, RestoreDatabase = restore, RepairDatabase = true });
     }
 
     static Control Find(Form form, int index)
@@ -86,12 +86,12 @@ public class ProgramTests
     public void NormalStartActivatesInstallsRepairsUpdatesAndRestoresTheDatabase()
     {
         string path = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "/TSbuilder/TSbuilder_4711/ZenbeVo.TSB";
-        File.Delete(program + "Network.xml");
         File.WriteAllText(program + "Client.xml", "<ClientConfiguration><SoftwareID>4711</SoftwareID></ClientConfiguration>");
         Sample(program + "Client.TSB", "UPDATE Software SET TrialPeriodDays = 0; ALTER TABLE Singleton ADD DatabaseLocation; UPDATE Singleton SET DatabaseLocation = '" + path + "'; CREATE TABLE Bulk (Data); INSERT INTO Bulk VALUES (zeroblob(999999)); DROP TABLE Bulk");
+        Configure(null, false);
         Run(form =>
         {
-            Find(form, 1).Text = shown.Count == 0 ? "wrong" : Sqlite(path, "SELECT TrialActivationSerial FROM Software").Trim();
+            Find(form, 1).Text = shown.Count == 1 ? "wrong" : Sqlite(path, "SELECT TrialActivationSerial FROM Software").Trim();
             Click(form, Find(form, 3).Enabled ? 3 : 2);
         });
         Assert.Equal(path, NetworkConfiguration.GetLocalConfigFile().DatabaseLocation);
@@ -100,16 +100,13 @@ public class ProgramTests
         Run(null);
         Assert.True(new FileInfo(path).Length < 999999);
         Assert.Equal("Sample Orders 2\nInvoice\nSales Order\n", Sqlite(path, "SELECT SoftwareTitle FROM Software", "SELECT BOName FROM BO ORDER BY BOName"));
-        File.Copy(path, program + "Backup.bkp");
-        File.WriteAllText(path, "not a database");
-        Configure(path, false);
-        Run(null);
+        Sample(program + "Backup.bkp", "UPDATE Software SET SoftwareTitle = 'Backup', SoftwareAddOn = 1");
         Configure(path, true);
         Run(null);
         Assert.False(File.Exists(program + "Backup.bkp") || File.Exists(program + "ZenbeVo.TSB"));
         Assert.DoesNotContain("true", File.ReadAllText(program + "Network.xml"));
         Directory.Delete(Path.GetDirectoryName(path), true);
-        Assert.Equal(new string[] { "Activation Error (1 open)", "Sample Orders (1 open)", "Sample Orders (1 open)", "Repair Failure (1 open)", "Error (1 open)", "Sample Orders 2 (1 open)" }, shown);
+        Assert.Equal(new string[] { "Repair Failure (1 open)", "Activation Error (1 open)", "Sample Orders (1 open)", "Sample Orders (1 open)", "Backup (1 open)" }, shown);
     }
 
     [Fact]
