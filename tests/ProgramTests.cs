@@ -63,9 +63,9 @@ public class ProgramTests
     }
 
     [Fact]
-    public void OpensNamedDatabaseBehindItsSplashAndAuditsTheFlaggedClass()
+    public void OpensNamedDatabaseBehindTrialLogonAndSplashAndAuditsTheFlaggedClass()
     {
-        string path = Sample(folder + "sample.tsb", "");
+        string path = Sample(folder + "sample.tsb", "UPDATE Software SET Security = 1");
         CustomizeAuditSettingsEventHandler probe = delegate
         {
             foreach (Form form in Application.OpenForms)
@@ -73,13 +73,24 @@ public class ProgramTests
         };
         AuditTrailService.Instance.CustomizeAuditTrailSettings += probe;
         Run(form => form.Close(), path);
-        Run(form => Click(form, 3), path);
+        for (int run = 0; run < 2; run++)
+            Run(form =>
+            {
+                if (form.Text == "Log On")
+                {
+                    Find(form, 1).Text = "Admin";
+                    Find(form, 3).Text = shown.Count == 2 ? "wrong" : "";
+                    Click(form, 4);
+                }
+                else
+                    Click(form, 3);
+            }, path);
         AuditTrailService.Instance.CustomizeAuditTrailSettings -= probe;
         Type order = Assert.Single(AuditTrailService.Instance.Settings);
         Assert.Equal("SalesOrder Decimal", order.Name + " " + order.GetProperty("Total").PropertyType.Name);
-        Assert.Equal("2 3\n", SoftwareSingleton.Software.TrialPeriodDays + " " + Sqlite(path, "SELECT TrialPeriodDays FROM Software"));
+        Assert.Equal("2 3\n1\n", SoftwareSingleton.Software.TrialPeriodDays + " " + Sqlite(path, "SELECT TrialPeriodDays FROM Software", "SELECT COUNT(*) FROM SecuritySystemUser"));
         Run(null, Sample(folder + "empty.tsb", "DELETE FROM Software"));
-        Assert.Equal(new string[] { "Trial Version (1 open)", "{Width=160, Height=60}", "Sample Orders (1 open)", "Error (1 open)" }, shown);
+        Assert.Equal(new string[] { "Trial Version (1 open)", "{Width=160, Height=60}", "Log On (1 open)", "Sample Orders (1 open)", "Trial Version (1 open)", "{Width=160, Height=60}", "Sample Orders (1 open)", "Error (1 open)" }, shown);
     }
 
     [Fact]
@@ -107,20 +118,5 @@ public class ProgramTests
         Assert.DoesNotContain("true", File.ReadAllText(program + "Network.xml"));
         Directory.Delete(Path.GetDirectoryName(path), true);
         Assert.Equal(new string[] { "Repair Failure (1 open)", "Activation Error (1 open)", "Sample Orders (1 open)", "Sample Orders (1 open)", "Backup (1 open)" }, shown);
-    }
-
-    [Fact]
-    public void SecurityAsksForALogonAndRefusesAWrongPassword()
-    {
-        string path = Sample(folder + "secure.tsb", "UPDATE Software SET Security = 1, SoftwareAddOn = 1");
-        for (int run = 0; run < 2; run++)
-            Run(form =>
-            {
-                Find(form, 1).Text = "Admin";
-                Find(form, 3).Text = shown.Count == 0 ? "wrong" : "";
-                Click(form, 4);
-            }, path);
-        Assert.Equal(new string[] { "Log On (1 open)", "Sample Orders (1 open)", "Sample Orders (1 open)" }, shown);
-        Assert.Equal("1\n", Sqlite(path, "SELECT COUNT(*) FROM SecuritySystemUser"));
     }
 }

@@ -1,4 +1,3 @@
-using System;
 using System.CodeDom.Compiler;
 using System.Reflection;
 using System.Text;
@@ -20,11 +19,7 @@ namespace QuabeRa.Builder.Core.Builder
                     code.AppendFormat("    public {0} {1} {{ get; set; }}\n", property.PropertyType, property.PropertyName.Replace(" ", ""));
                 code.Append("}\n");
             }
-            CompilerParameters parameters = new CompilerParameters(new string[] { typeof(XafTypesInfo).Assembly.Location });
-            parameters.GenerateInMemory = true;
-            CompilerResults results = new CSharpCodeProvider().CompileAssemblyFromSource(parameters, code.ToString());
-            if (results.Errors.HasErrors)
-                throw new InvalidOperationException(results.Errors[0].ErrorText);
+            CompilerResults results = new CSharpCodeProvider().CompileAssemblyFromSource(new CompilerParameters(new string[] { typeof(XafTypesInfo).Assembly.Location }) { GenerateInMemory = true }, code.ToString());
             XafTypesInfo.Instance.AddRange(results.CompiledAssembly.GetTypes());
             return results.CompiledAssembly;
         }

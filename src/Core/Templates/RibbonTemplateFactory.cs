@@ -1,4 +1,3 @@
-using System;
 using System.Windows.Forms;
 using DevExpress.ExpressApp;
 using DevExpress.ExpressApp.Win;
@@ -17,12 +16,7 @@ namespace QuabeRa.Builder.Core.Templates
 
         public Form CreateMainForm()
         {
-            ListBox navigation = new ListBox { Dock = DockStyle.Fill };
-            foreach (Type type in XafTypesInfo.Instance)
-                navigation.Items.Add(type.Name);
-            XtraForm form = new XtraForm { Text = application.Model["Title"] };
-            form.Controls.Add(navigation);
-            return form;
+            return new XtraForm { Text = application.Model["Title"] };
         }
     }
 }
