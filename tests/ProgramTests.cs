@@ -98,7 +98,7 @@ public class ProgramTests
     {
         string path = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "/TSbuilder/TSbuilder_4711/ZenbeVo.TSB";
         File.WriteAllText(program + "Client.xml", "<ClientConfiguration><SoftwareID>4711</SoftwareID></ClientConfiguration>");
-        Sample(program + "Client.TSB", "UPDATE Software SET TrialPeriodDays = 0; ALTER TABLE Singleton ADD DatabaseLocation; UPDATE Singleton SET DatabaseLocation = '" + path + "'; CREATE TABLE Bulk (Data); INSERT INTO Bulk VALUES (zeroblob(999999)); DROP TABLE Bulk");
+        Sample(program + "Client.TSB", "UPDATE Software SET TrialPeriodDays = 0; ALTER TABLE Singleton ADD DatabaseLocation; UPDATE Singleton SET DatabaseLocation = '" + path + "'; CREATE TABLE Bulk AS SELECT zeroblob(999999); DROP TABLE Bulk");
         Configure(null, false);
         Run(form =>
         {
@@ -106,17 +106,17 @@ public class ProgramTests
             Click(form, Find(form, 3).Enabled ? 3 : 2);
         });
         Assert.Equal(path, NetworkConfiguration.GetLocalConfigFile().DatabaseLocation);
+        File.Copy(path, program + "Backup.bkp");
         Sample(program + "ZenbeVo.TSB", "UPDATE Software SET SoftwareTitle = 'Sample Orders 2', SoftwareAddOn = 1; UPDATE BO SET BOName = 'Invoice', Oid = '8a1c5a52-7e0b-4d8e-9a51-0c2f3e9b7d08' WHERE BOName = 'Customer'");
         Configure(path, false);
         Run(null);
         Assert.True(new FileInfo(path).Length < 999999);
         Assert.Equal("Sample Orders 2\nInvoice\nSales Order\n", Sqlite(path, "SELECT SoftwareTitle FROM Software", "SELECT BOName FROM BO ORDER BY BOName"));
-        Sample(program + "Backup.bkp", "UPDATE Software SET SoftwareTitle = 'Backup', SoftwareAddOn = 1");
         Configure(path, true);
         Run(null);
         Assert.False(File.Exists(program + "Backup.bkp") || File.Exists(program + "ZenbeVo.TSB"));
         Assert.DoesNotContain("true", File.ReadAllText(program + "Network.xml"));
         Directory.Delete(Path.GetDirectoryName(path), true);
-        Assert.Equal(new string[] { "Repair Failure (1 open)", "Activation Error (1 open)", "Sample Orders (1 open)", "Sample Orders (1 open)", "Backup (1 open)" }, shown);
+        Assert.Equal(new string[] { "Repair Failure (1 open)", "Activation Error (1 open)", "Sample Orders (1 open)", "Sample Orders (1 open)", "Sample Orders (1 open)" }, shown);
     }
 }

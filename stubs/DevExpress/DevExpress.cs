@@ -70,6 +70,16 @@ namespace DevExpress.Persistent.BaseImpl
             Session.Save(this);
         }
     }
+
+    public class Address
+    {
+        public static string FullAddressFormat;
+
+        public static void SetFullAddressFormat(string format, string sortFormat)
+        {
+            FullAddressFormat = format;
+        }
+    }
 }
 
 namespace DevExpress.Xpo
@@ -103,10 +113,9 @@ namespace DevExpress.Xpo
             Dictionary = dictionary;
         }
 
-        public Session(IDataLayer dataLayer)
+        public Session(IDataLayer dataLayer) : this(dataLayer.Dictionary)
         {
             this.dataLayer = dataLayer;
-            Dictionary = dataLayer.Dictionary;
         }
 
         public XPDictionary Dictionary { get; private set; }
@@ -121,6 +130,14 @@ namespace DevExpress.Xpo
         {
             if (Connection.State != ConnectionState.Open)
                 Connection.Open();
+            if (updated.Add(type))
+            {
+                Execute(type, "CREATE TABLE IF NOT EXISTS [{0}] ([Oid] PRIMARY KEY)");
+                DataColumnCollection columns = Execute(type, "SELECT * FROM [{0}] WHERE 0 = 1").Columns;
+                foreach (PropertyInfo property in Dictionary.GetProperties(type))
+                    if (!columns.Contains(property.Name))
+                        Execute(type, "ALTER TABLE [{0}] ADD COLUMN [" + property.Name + "]");
+            }
             IDbCommand command = Connection.CreateCommand();
             command.CommandText = string.Format(sql, type.Name);
             foreach (object value in values)
@@ -135,20 +152,8 @@ namespace DevExpress.Xpo
             return table;
         }
 
-        void UpdateSchema(Type type)
-        {
-            if (!updated.Add(type))
-                return;
-            Execute(type, "CREATE TABLE IF NOT EXISTS [{0}] ([Oid] PRIMARY KEY)");
-            DataColumnCollection columns = Execute(type, "SELECT * FROM [{0}] WHERE 0 = 1").Columns;
-            foreach (PropertyInfo property in Dictionary.GetProperties(type))
-                if (!columns.Contains(property.Name))
-                    Execute(type, "ALTER TABLE [{0}] ADD COLUMN [" + property.Name + "]");
-        }
-
         public List<object> GetObjects(Type type, CriteriaOperator criteria)
         {
-            UpdateSchema(type);
             List<object> result = new List<object>();
             DataTable table = criteria == null ? Execute(type, "SELECT * FROM [{0}]") : Execute(type, "SELECT * FROM [{0}] WHERE [" + criteria.PropertyName + "] = ?", criteria.Value);
             foreach (DataRow row in table.Rows)
@@ -199,7 +204,6 @@ namespace DevExpress.Xpo
             {
                 Type type = change.Key.GetType();
                 PropertyInfo[] properties = Dictionary.GetProperties(type);
-                UpdateSchema(type);
                 Execute(type, "DELETE FROM [{0}] WHERE [Oid] = ?", change.Key.Oid);
                 if (change.Value)
                     Execute(type, string.Format("INSERT INTO [{{0}}] ([{0}]) VALUES ({1})", string.Join("], [", Array.ConvertAll(properties, p => p.Name)), string.Join(", ", Array.ConvertAll(properties, p => "?"))),
@@ -424,19 +428,6 @@ namespace DevExpress.Persistent.AuditTrail
             Settings.AddRange(types);
             if (CustomizeAuditTrailSettings != null)
                 CustomizeAuditTrailSettings(this, new CustomizeAuditTrailSettingsEventArgs { AuditTrailSettings = Settings });
-        }
-    }
-}
-
-namespace DevExpress.Persistent.BaseImpl
-{
-    public class Address
-    {
-        public static string FullAddressFormat;
-
-        public static void SetFullAddressFormat(string format, string sortFormat)
-        {
-            FullAddressFormat = format;
         }
     }
 }
