@@ -14,7 +14,7 @@ namespace QuabeRa.Builder.Core.Security
                 role = new SecuritySystemRole { Name = "Administrators" };
                 session.Save(role);
             }
-            if (session.FindObject<SecuritySystemUser>(new CriteriaOperator("Role", role)) == null)
+            if (session.FindObject<SecuritySystemUser>(new CriteriaOperator("UserName", "Admin")) == null)
                 session.Save(new SecuritySystemUser { UserName = "Admin", Password = "", Role = role });
         }
 
@@ -32,7 +32,7 @@ namespace QuabeRa.Builder.Core.Security
         {
             public override bool Logon(Session session)
             {
-                return session.FindObject<SecuritySystemUser>(new CriteriaOperator("Role", session.FindObject<SecuritySystemRole>(new CriteriaOperator("Name", "Administrators")))) != null;
+                return session.FindObject<SecuritySystemUser>(new CriteriaOperator("UserName", "Admin")) != null;
             }
         }
     }
