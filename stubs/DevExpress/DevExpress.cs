@@ -7,6 +7,7 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using DevExpress.Data.Filtering;
+using DevExpress.ExpressApp;
 using DevExpress.ExpressApp.Model;
 using DevExpress.ExpressApp.Security;
 using DevExpress.ExpressApp.Xpo;
@@ -313,7 +314,7 @@ namespace DevExpress.ExpressApp
             }
             this.objectSpaceProvider = objectSpaceProvider;
             Model.SetAttribute("Title", applicationName);
-            AuditTrailService.Instance.Customize(XafTypesInfo.Instance);
+            AuditTrailService.Instance.Customize();
             if (SetupComplete != null)
                 SetupComplete(this, EventArgs.Empty);
         }
@@ -422,10 +423,10 @@ namespace DevExpress.Persistent.AuditTrail
         public event CustomizeAuditSettingsEventHandler CustomizeAuditTrailSettings;
         public readonly AuditTrailSettings Settings = new AuditTrailSettings();
 
-        public void Customize(IEnumerable<Type> types)
+        public void Customize()
         {
             Settings.Clear();
-            Settings.AddRange(types);
+            Settings.AddRange(XafTypesInfo.Instance);
             if (CustomizeAuditTrailSettings != null)
                 CustomizeAuditTrailSettings(this, new CustomizeAuditTrailSettingsEventArgs { AuditTrailSettings = Settings });
         }
