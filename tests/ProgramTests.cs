@@ -12,7 +12,6 @@ using Xunit;
 
 public class ProgramTests
 {
-    string folder = Directory.CreateDirectory(Path.GetTempPath() + Guid.NewGuid()).FullName + "/";
     string program = Application.StartupPath + "/";
     List<string> shown = new List<string>();
 
@@ -65,7 +64,7 @@ public class ProgramTests
     [Fact]
     public void OpensNamedDatabaseBehindTrialLogonAndSplashAndAuditsTheFlaggedClass()
     {
-        string path = Sample(folder + "sample.tsb", "UPDATE Software SET Security = 1");
+        string path = Sample(Path.GetTempFileName(), "UPDATE Software SET Security = 1");
         CustomizeAuditSettingsEventHandler probe = delegate
         {
             foreach (Form form in Application.OpenForms)
@@ -89,7 +88,7 @@ public class ProgramTests
         Type order = Assert.Single(AuditTrailService.Instance.Settings);
         Assert.Equal("SalesOrder Decimal", order.Name + " " + order.GetProperty("Total").PropertyType.Name);
         Assert.Equal("2 3\n1\n", SoftwareSingleton.Software.TrialPeriodDays + " " + Sqlite(path, "SELECT TrialPeriodDays FROM Software", "SELECT COUNT(*) FROM SecuritySystemUser"));
-        Run(null, Sample(folder + "empty.tsb", "DELETE FROM Software"));
+        Run(null, Sample(Path.GetTempFileName(), "DELETE FROM Software"));
         Assert.Equal(new string[] { "Trial Version (1 open)", "{Width=160, Height=60}", "Log On (1 open)", "Sample Orders (1 open)", "Trial Version (1 open)", "{Width=160, Height=60}", "Sample Orders (1 open)", "Error (1 open)" }, shown);
     }
 
