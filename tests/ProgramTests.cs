@@ -106,11 +106,11 @@ public class ProgramTests
         });
         Assert.Equal(path, NetworkConfiguration.GetLocalConfigFile().DatabaseLocation);
         File.Copy(path, program + "Backup.bkp");
-        Sample(program + "ZenbeVo.TSB", "UPDATE Software SET SoftwareTitle = 'Sample Orders 2', SoftwareAddOn = 1; UPDATE BO SET BOName = 'Invoice', Oid = '8a1c5a52-7e0b-4d8e-9a51-0c2f3e9b7d08' WHERE BOName = 'Customer'");
+        Sample(program + "ZenbeVo.TSB", "UPDATE Software SET SoftwareTitle = 'Update'; UPDATE BO SET BOName = 'Invoice', Oid = replace(Oid, 'd04', 'd08') WHERE AuditTrail = 0");
         Configure(path, false);
         Run(null);
         Assert.True(new FileInfo(path).Length < 999999);
-        Assert.Equal("Sample Orders 2\nInvoice\nSales Order\n", Sqlite(path, "SELECT SoftwareTitle FROM Software", "SELECT BOName FROM BO ORDER BY BOName"));
+        Assert.Equal("Update\nInvoice\nSales Order\n", Sqlite(path, "SELECT SoftwareTitle FROM Software", "SELECT BOName FROM BO ORDER BY BOName"));
         Configure(path, true);
         Run(null);
         Assert.False(File.Exists(program + "Backup.bkp") || File.Exists(program + "ZenbeVo.TSB"));

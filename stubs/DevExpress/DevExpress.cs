@@ -1,5 +1,4 @@
-// Stand-in for DevExpress XPO, a small object store over an ADO.NET connection (a table per class), and for XAF
-// with its security, audit trail and WinForms controls, as plain windows.
+// Stand-in for DevExpress XPO (a small object store over ADO.NET) and XAF with its WinForms controls (plain windows).
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -215,6 +214,7 @@ namespace DevExpress.Xpo
 
         public void Dispose()
         {
+            Connection.Close();
         }
     }
 

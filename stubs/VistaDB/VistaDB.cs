@@ -1,4 +1,4 @@
-// Stand-in for VistaDB: its connection and its packing hand on to Mono.Data.Sqlite.
+// Stand-in for VistaDB, handing on to Mono.Data.Sqlite.
 using System;
 using System.Data;
 using System.Data.Common;
