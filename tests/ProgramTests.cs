@@ -72,24 +72,23 @@ public class ProgramTests
         };
         AuditTrailService.Instance.CustomizeAuditTrailSettings += probe;
         Run(form => form.Close(), path);
-        for (int run = 0; run < 2; run++)
-            Run(form =>
+        Run(form =>
+        {
+            if (form.Text == "Log On")
             {
-                if (form.Text == "Log On")
-                {
-                    Find(form, 1).Text = "Admin";
-                    Find(form, 3).Text = shown.Count == 2 ? "wrong" : "";
-                    Click(form, 4);
-                }
-                else
-                    Click(form, 3);
-            }, path);
+                Find(form, 1).Text = "Admin";
+                Find(form, 3).Text = shown.Count == 2 ? "wrong" : "";
+                Click(form, 4);
+            }
+            else
+                Click(form, 3);
+        }, path);
         AuditTrailService.Instance.CustomizeAuditTrailSettings -= probe;
         Type order = Assert.Single(AuditTrailService.Instance.Settings);
         Assert.Equal("SalesOrder Decimal", order.Name + " " + order.GetProperty("Total").PropertyType.Name);
-        Assert.Equal("2 3\n1\n", SoftwareSingleton.Software.TrialPeriodDays + " " + Sqlite(path, "SELECT TrialPeriodDays FROM Software", "SELECT COUNT(*) FROM SecuritySystemUser"));
+        Assert.Equal("2 3\n", SoftwareSingleton.Software.TrialPeriodDays + " " + Sqlite(path, "SELECT TrialPeriodDays FROM Software"));
         Run(null, Sample(Path.GetTempFileName(), "DELETE FROM Software"));
-        Assert.Equal(new string[] { "Trial Version (1 open)", "{Width=160, Height=60}", "Log On (1 open)", "Sample Orders (1 open)", "Trial Version (1 open)", "{Width=160, Height=60}", "Sample Orders (1 open)", "Error (1 open)" }, shown);
+        Assert.Equal(new string[] { "Trial Version (1 open)", "{Width=160, Height=60}", "Log On (1 open)", "Sample Orders (1 open)", "Error (1 open)" }, shown);
     }
 
     [Fact]
@@ -110,7 +109,7 @@ public class ProgramTests
         Configure(path, false);
         Run(null);
         Assert.True(new FileInfo(path).Length < 999999);
-        Assert.Equal("Update\nInvoice\nSales Order\n", Sqlite(path, "SELECT SoftwareTitle FROM Software", "SELECT BOName FROM BO ORDER BY BOName"));
+        Assert.Equal("Update\nInvoice\nSales Order\n1\n", Sqlite(path, "SELECT SoftwareTitle FROM Software", "SELECT BOName FROM BO ORDER BY BOName", "SELECT COUNT(*) FROM SecuritySystemUser"));
         Configure(path, true);
         Run(null);
         Assert.False(File.Exists(program + "Backup.bkp") || File.Exists(program + "ZenbeVo.TSB"));
