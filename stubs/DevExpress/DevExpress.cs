@@ -43,7 +43,7 @@ namespace DevExpress.Xpo.Metadata
     {
         public PropertyInfo[] GetProperties(Type type)
         {
-            return Array.FindAll(type.GetProperties(), p => p.GetSetMethod() != null);
+            return Array.FindAll(type.GetProperties(), p => p.CanWrite);
         }
     }
 
