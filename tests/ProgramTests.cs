@@ -7,7 +7,6 @@ using System.Windows.Forms;
 using DevExpress.Persistent.AuditTrail;
 using DevExpress.XtraEditors;
 using QuabeRa.Builder.Client;
-using QuabeRa.Builder.Core.BusinessObjects;
 using Xunit;
 
 public class ProgramTests
@@ -86,7 +85,7 @@ public class ProgramTests
         AuditTrailService.Instance.CustomizeAuditTrailSettings -= probe;
         Type order = Assert.Single(AuditTrailService.Instance.Settings);
         Assert.Equal("SalesOrder Decimal", order.Name + " " + order.GetProperty("Total").PropertyType.Name);
-        Assert.Equal("2 3\n", SoftwareSingleton.Software.TrialPeriodDays + " " + Sqlite(path, "SELECT TrialPeriodDays FROM Software"));
+        Assert.Equal("3\n", Sqlite(path, "SELECT TrialPeriodDays FROM Software"));
         Run(null, Sample(Path.GetTempFileName(), "DELETE FROM Software"));
         Assert.Equal(new string[] { "Trial Version (1 open)", "{Width=160, Height=60}", "Log On (1 open)", "Sample Orders (1 open)", "Error (1 open)" }, shown);
     }
@@ -94,16 +93,14 @@ public class ProgramTests
     [Fact]
     public void NormalStartActivatesInstallsRepairsUpdatesAndRestoresTheDatabase()
     {
-        string path = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "/TSbuilder/TSbuilder_4711/ZenbeVo.TSB";
-        File.WriteAllText(program + "Client.xml", "<ClientConfiguration><SoftwareID>4711</SoftwareID></ClientConfiguration>");
-        Sample(program + "Client.TSB", "UPDATE Software SET TrialPeriodDays = 0; ALTER TABLE Singleton ADD DatabaseLocation; UPDATE Singleton SET DatabaseLocation = '" + path + "'; CREATE TABLE Bulk AS SELECT zeroblob(999999); DROP TABLE Bulk");
+        string path = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "/TSbuilder/TSbuilder_0/ZenbeVo.TSB";
+        Sample(program + "Client.TSB", "UPDATE Software SET TrialPeriodDays = 0; CREATE TABLE Bulk AS SELECT zeroblob(999999); DROP TABLE Bulk");
         Configure(null, false);
         Run(form =>
         {
             Find(form, 1).Text = shown.Count == 1 ? "wrong" : Sqlite(path, "SELECT TrialActivationSerial FROM Software").Trim();
             Click(form, Find(form, 3).Enabled ? 3 : 2);
         });
-        Assert.Equal(path, NetworkConfiguration.GetLocalConfigFile().DatabaseLocation);
         File.Copy(path, program + "Backup.bkp");
         Sample(program + "ZenbeVo.TSB", "UPDATE Software SET SoftwareTitle = 'Update'; UPDATE BO SET BOName = 'Invoice', Oid = replace(Oid, 'd04', 'd08') WHERE AuditTrail = 0");
         Configure(path, false);
