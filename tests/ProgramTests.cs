@@ -50,7 +50,7 @@ public class ProgramTests
             foreach (Form form in new ArrayList(Application.OpenForms))
                 if (form is XtraForm && form.Modal && answer != null && ++ticks < 50)
                     answer(form);
-                else
+                else if (form.BackgroundImage == null)
                 {
                     shown.Add(string.Format("{0} ({1} open)", form.Text, Application.OpenForms.Count));
                     form.Close();

@@ -310,7 +310,7 @@ namespace DevExpress.ExpressApp
             if (SplashScreen != null)
             {
                 SplashScreen.Show();
-                SplashScreen.Refresh();
+                Application.DoEvents();
             }
             this.objectSpaceProvider = objectSpaceProvider;
             Model.SetAttribute("Title", applicationName);
