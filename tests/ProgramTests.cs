@@ -22,7 +22,7 @@ public class ProgramTests
 
     static string Sample(string path, string sql)
     {
-        Sqlite(path, ".read " + AppDomain.CurrentDomain.BaseDirectory + "/../../../../stubs/sample.sql", sql);
+        Sqlite(path, ".read ../../../../stubs/sample.sql", sql);
         return path;
     }
 
