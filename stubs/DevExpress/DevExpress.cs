@@ -385,10 +385,8 @@ namespace DevExpress.ExpressApp.Security
                 XtraForm form = new XtraForm { Text = "Log On" };
                 TextBox userName = new TextBox();
                 TextBox password = new TextBox { PasswordChar = '*' };
-                FlowLayoutPanel panel = new FlowLayoutPanel { Dock = DockStyle.Fill };
-                panel.Controls.AddRange(new Control[] { new Label { Text = "User Name:" }, userName, new Label { Text = "Password:" }, password,
-                    new Button { Text = "Log On", DialogResult = DialogResult.OK }, new Button { Text = "Cancel", DialogResult = DialogResult.Cancel } });
-                form.Controls.Add(panel);
+                form.Controls.Add(new FlowLayoutPanel { Dock = DockStyle.Fill, Controls = { new Label { Text = "User Name:" }, userName, new Label { Text = "Password:" }, password,
+                    new Button { Text = "Log On", DialogResult = DialogResult.OK }, new Button { Text = "Cancel", DialogResult = DialogResult.Cancel } } });
                 if (form.ShowDialog() != DialogResult.OK)
                     return false;
                 SecuritySystemUser user = session.FindObject<SecuritySystemUser>(new CriteriaOperator("UserName", userName.Text));

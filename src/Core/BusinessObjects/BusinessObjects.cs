@@ -76,10 +76,7 @@ namespace QuabeRa.Builder.Core.BusinessObjects
         {
             Singleton instance = session.FindObject<Singleton>(null);
             if (instance == null)
-            {
-                instance = new Singleton();
-                session.Save(instance);
-            }
+                session.Save(instance = new Singleton());
             return instance;
         }
     }

@@ -10,10 +10,7 @@ namespace QuabeRa.Builder.Core.Security
         {
             SecuritySystemRole role = session.FindObject<SecuritySystemRole>(new CriteriaOperator("Name", "Administrators"));
             if (role == null)
-            {
-                role = new SecuritySystemRole { Name = "Administrators" };
-                session.Save(role);
-            }
+                session.Save(role = new SecuritySystemRole { Name = "Administrators" });
             if (session.FindObject<SecuritySystemUser>(new CriteriaOperator("UserName", "Admin")) == null)
                 session.Save(new SecuritySystemUser { UserName = "Admin", Password = "", Role = role });
         }

@@ -12,12 +12,10 @@ namespace QuabeRa.Builder.Client.UI.Forms
         {
             int uses = SoftwareSingleton.Software.TrialPeriodDays;
             Text = "Trial Version";
-            FlowLayoutPanel panel = new FlowLayoutPanel { Dock = DockStyle.Fill };
-            panel.Controls.AddRange(new Control[] { new Label { Text = string.Format("{0} use(s) left. Serial:", uses), AutoSize = true }, serial,
+            Controls.Add(new FlowLayoutPanel { Dock = DockStyle.Fill, Controls = { new Label { Text = string.Format("{0} use(s) left. Serial:", uses), AutoSize = true }, serial,
                 new Button { Text = "Activate", DialogResult = DialogResult.OK },
                 new Button { Text = "Continue trial", DialogResult = DialogResult.Yes, Enabled = uses > 0, AutoSize = true },
-                new Button { Text = "Exit", DialogResult = DialogResult.Cancel } });
-            Controls.Add(panel);
+                new Button { Text = "Exit", DialogResult = DialogResult.Cancel } } });
         }
 
         public string Serial
