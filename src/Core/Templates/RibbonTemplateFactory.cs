@@ -16,7 +16,7 @@ namespace QuabeRa.Builder.Core.Templates
 
         public Form CreateMainForm()
         {
-            return new XtraForm { Text = application.Model["Title"] };
+            return new XtraForm { Text = application.Model["Title"], Controls = { new ListBox { Dock = DockStyle.Fill, DataSource = XafTypesInfo.Instance, DisplayMember = "Name" } } };
         }
     }
 }
