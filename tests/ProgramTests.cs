@@ -94,13 +94,14 @@ public class ProgramTests
     public void NormalStartActivatesInstallsRepairsUpdatesAndRestoresTheDatabase()
     {
         string path = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "/TSbuilder/TSbuilder_0/ZenbeVo.TSB";
-        Sample(program + "Client.TSB", "UPDATE Software SET TrialPeriodDays = 0; CREATE TABLE Bulk AS SELECT zeroblob(999999); DROP TABLE Bulk");
+        Sample(program + "Client.TSB", "UPDATE Software SET TrialPeriodDays = 0; ALTER TABLE Singleton ADD DatabaseLocation; UPDATE Singleton SET DatabaseLocation = '" + path + "'; CREATE TABLE Bulk AS SELECT zeroblob(999999); DROP TABLE Bulk");
         Configure(null, false);
         Run(form =>
         {
             Find(form, 1).Text = shown.Count == 1 ? "wrong" : Sqlite(path, "SELECT TrialActivationSerial FROM Software").Trim();
             Click(form, Find(form, 3).Enabled ? 3 : 2);
         });
+        Assert.Equal(path, NetworkConfiguration.GetLocalConfigFile().DatabaseLocation);
         File.Copy(path, program + "Backup.bkp");
         Sample(program + "ZenbeVo.TSB", "UPDATE Software SET SoftwareTitle = 'Update'; UPDATE BO SET BOName = 'Invoice', Oid = replace(Oid, 'd04', 'd08') WHERE AuditTrail = 0");
         Configure(path, false);
