@@ -16,8 +16,7 @@ public class ProgramTests
 
     static string Sqlite(string path, params string[] commands)
     {
-        ProcessStartInfo start = new ProcessStartInfo("sqlite3", string.Format("{0} \"{1}\"", path, string.Join("\" \"", commands))) { RedirectStandardOutput = true, UseShellExecute = false };
-        return Process.Start(start).StandardOutput.ReadToEnd();
+        return Process.Start(new ProcessStartInfo("sqlite3", string.Format("{0} \"{1}\"", path, string.Join("\" \"", commands))) { RedirectStandardOutput = true, UseShellExecute = false }).StandardOutput.ReadToEnd();
     }
 
     static string Sample(string path, string sql)

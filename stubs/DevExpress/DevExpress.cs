@@ -1,4 +1,4 @@
-// Stand-in for DevExpress XPO (a small object store over ADO.NET) and XAF with its WinForms controls (plain windows).
+// Stand-in for DevExpress XPO (an object store over ADO.NET) and XAF with its controls (plain windows).
 using System;
 using System.Collections.Generic;
 using System.Data;
