@@ -298,6 +298,7 @@ namespace QuabeRa.Builder.Client
                 oldUnitOfWork.CommitChanges();
             }
             conn.Close();
+            oldConn.Close();
         }
 
         /// <summary>
@@ -334,6 +335,7 @@ namespace QuabeRa.Builder.Client
                     default:
                         return false;
                 }
+                frm.Dispose();
             }
 
             frm = null;

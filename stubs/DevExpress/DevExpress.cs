@@ -147,7 +147,7 @@ namespace DevExpress.Xpo
                 command.Parameters.Add(parameter);
             }
             DataTable table = new DataTable();
-            using (IDataReader reader = command.ExecuteReader())
+            using (command) using (IDataReader reader = command.ExecuteReader())
                 table.Load(reader);
             return table;
         }
