@@ -380,20 +380,19 @@ namespace DevExpress.ExpressApp.Security
     {
         public virtual bool Logon(Session session)
         {
-            while (true)
+            XtraForm form = new XtraForm { Text = "Log On" };
+            TextBox userName = new TextBox();
+            TextBox password = new TextBox { PasswordChar = '*' };
+            form.Controls.Add(new FlowLayoutPanel { Dock = DockStyle.Fill, Controls = { new Label { Text = "User Name:" }, userName, new Label { Text = "Password:" }, password,
+                new Button { Text = "Log On", DialogResult = DialogResult.OK }, new Button { Text = "Cancel", DialogResult = DialogResult.Cancel } } });
+            while (form.ShowDialog() == DialogResult.OK)
             {
-                XtraForm form = new XtraForm { Text = "Log On" };
-                TextBox userName = new TextBox();
-                TextBox password = new TextBox { PasswordChar = '*' };
-                form.Controls.Add(new FlowLayoutPanel { Dock = DockStyle.Fill, Controls = { new Label { Text = "User Name:" }, userName, new Label { Text = "Password:" }, password,
-                    new Button { Text = "Log On", DialogResult = DialogResult.OK }, new Button { Text = "Cancel", DialogResult = DialogResult.Cancel } } });
-                if (form.ShowDialog() != DialogResult.OK)
-                    return false;
                 SecuritySystemUser user = session.FindObject<SecuritySystemUser>(new CriteriaOperator("UserName", userName.Text));
                 if (user != null && user.Password == password.Text)
                     return true;
                 XtraMessageBox.Show("The user name or password is wrong.", "Log On");
             }
+            return false;
         }
     }
 }
