@@ -185,8 +185,7 @@ namespace QuabeRa.Builder.Client
             
                 if(SoftwareSingleton.Software.ImageSplashScreen != null)
                 {
-                    TigerSplashScreen sc = new TigerSplashScreen(SoftwareSingleton.Software.ImageSplashScreen);
-                    application.SplashScreen = sc;
+                    application.SplashScreen = new TigerSplashScreen(SoftwareSingleton.Software.ImageSplashScreen);
                 }
                                                                
 				// The handler is attached before Setup so it sees the completed model.
