@@ -204,8 +204,8 @@ namespace QuabeRa.Builder.Client
 
 		private static void application_SetupComplete(object sender, EventArgs e)
 		{
-			XafApplication mainForm = (XafApplication)sender;
-			mainForm.Model.RootNode.SetAttribute("Title", SoftwareSingleton.Software.SoftwareTitle);
+			XafApplication xafApplication = (XafApplication)sender;
+			xafApplication.Model.RootNode.SetAttribute("Title", SoftwareSingleton.Software.SoftwareTitle);
 		}
 
         static void UpdateDatabase()
