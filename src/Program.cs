@@ -163,7 +163,7 @@ namespace QuabeRa.Builder.Client
 
                 // The handler reads SoftwareSingleton.assembly, which is only assigned on the next
                 // line, so it relies on the event firing later.
-                DevExpress.Persistent.AuditTrail.AuditTrailService.Instance.CustomizeAuditTrailSettings += new CustomizeAuditSettingsEventHandler(Instance_CustomizeAuditTrailSettings);
+                AuditTrailService.Instance.CustomizeAuditTrailSettings += new CustomizeAuditSettingsEventHandler(Instance_CustomizeAuditTrailSettings);
 
                 SoftwareSingleton.assembly = ClassCompile.ClassBuilder();
 
@@ -370,7 +370,7 @@ namespace QuabeRa.Builder.Client
 
         static void application_CreateCustomObjectSpaceProvider(object sender, CreateCustomObjectSpaceProviderEventArgs e)
         {
-            e.ObjectSpaceProvider = new ObjectSpaceProviderSimple(new QuabeRa.Builder.Core.Model.TigerConnectionDataProvider(application.Connection));
+            e.ObjectSpaceProvider = new ObjectSpaceProviderSimple(new TigerConnectionDataProvider(application.Connection));
         }
     }
 
