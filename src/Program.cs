@@ -289,8 +289,8 @@ namespace QuabeRa.Builder.Client
 				SoftwareUpdateHelper.SyncDeletedObjects(os.Session, typeof(Calculation), oldUnitOfWork);
                 SoftwareUpdateHelper.SyncDeletedObjects(os.Session, typeof(BORelation), oldUnitOfWork);
 
-                Software o = (Software)SoftwareUpdateHelper.Update(os.Session, sw, oldUnitOfWork);
-                SoftwareUpdateHelper.SyncBOObjects(sw, o);
+                Software oldSoftware = (Software)SoftwareUpdateHelper.Update(os.Session, sw, oldUnitOfWork);
+                SoftwareUpdateHelper.SyncBOObjects(sw, oldSoftware);
                 SoftwareUpdateHelper.Update(os.Session, Singleton.GetInstance(os.Session), oldUnitOfWork);
 
                 // Only the target database is committed. The bundled copy is only read.

@@ -51,13 +51,13 @@ namespace QuabeRa.Builder.Core.Builder
             return copy;
         }
 
-        public static void SyncBOObjects(Software sw, Software o)
+        public static void SyncBOObjects(Software sw, Software oldSoftware)
         {
             foreach (BO bo in sw.CustomObjects)
             {
-                Update(sw.Session, bo, o.Session);
+                Update(sw.Session, bo, oldSoftware.Session);
                 foreach (BOProperty property in bo.Properties)
-                    Update(sw.Session, property, o.Session);
+                    Update(sw.Session, property, oldSoftware.Session);
             }
         }
     }
